@@ -1,0 +1,11 @@
+#nullable disable
+
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace NordaFen.Infrastructure.Sqlite.Migrations
+{
+    /// <inheritdoc />
+    public partial class Inicial : Migration
+    {
+    }
+}

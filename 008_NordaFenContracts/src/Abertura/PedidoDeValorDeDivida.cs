@@ -1,0 +1,3 @@
+namespace NordaFen.Contracts.Abertura;
+
+public sealed record PedidoDeValorDeDivida(decimal Valor);

@@ -1,0 +1,4 @@
+namespace NordaFen.Contracts.Autenticacao;
+
+// Renova a sessão, recebendo o token de renovação.
+public sealed record PedidoDeRenovacao(string TokenDeRenovacao);

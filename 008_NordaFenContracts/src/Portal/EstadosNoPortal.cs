@@ -1,0 +1,7 @@
+namespace NordaFen.Contracts.Portal;
+
+public static class EstadosNoPortal
+{
+    public const string Convidado = "Convidado";
+    public const string Activo = "Activo";
+}
