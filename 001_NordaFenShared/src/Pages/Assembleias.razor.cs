@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using NordaFen.Contracts.Assembleias;
+using NordaFen.Domain.Assembleias;
 using NordaFen.Shared.Servicos;
 
 namespace NordaFen.Shared.Pages;

@@ -153,7 +153,7 @@ public partial class Despesas
             _nova.Obra,
             NumeroDaActa: _nova.Obra ? _nova.NumeroDaActa : null,
             DataDaActa: _nova.Obra ? _nova.DataDaActa : null,
-            DataDePagamento: _nova.JaPaga ? _nova.PagaEm ?? data : null, // o mesmo dia, por omissão
+            PagaEm: _nova.JaPaga ? _nova.PagaEm ?? data : null, // o mesmo dia, por omissão
             Conta: _nova.JaPaga ? _nova.Conta : null);
 
         if (_emEdicao is { } id)

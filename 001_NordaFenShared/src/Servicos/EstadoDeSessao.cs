@@ -34,6 +34,12 @@ public sealed class EstadoDeSessao
         => Token is not null;
 
     /// <summary>
+    /// Já há um condomínio escolhido nesta sessão.
+    /// </summary>
+    public bool CondominioEscolhido
+        => CondominioId is not null;
+
+    /// <summary>
     /// O acesso conta como por expirar quando falta um minuto ou menos.
     /// </summary>
     private static readonly TimeSpan MargemDeRenovacao = TimeSpan.FromMinutes(1);
