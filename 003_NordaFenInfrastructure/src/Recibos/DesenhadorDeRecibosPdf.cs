@@ -215,7 +215,7 @@ public sealed class DesenhadorDeRecibosPdf : IDesenhadorDeRecibos
                 linha.ConstantItem(200).Column(c =>
                 {
                     if (dados.Assinatura is not null)
-                        c.Item().AlignCenter().Width(150).Image(dados.Assinatura);
+                        c.Item().AlignCenter().Height(50).Image(dados.Assinatura).FitArea();
                     c.Item().LineHorizontal(0.5f).LineColor(Colors.Grey.Medium);
                     c.Item().PaddingTop(3).AlignCenter().Text(dados.NomeDoAdministrador ?? "A administração").FontSize(8)
                         .FontColor(Colors.Grey.Darken1);

@@ -37,7 +37,10 @@ public static class ElementExtensions
     public static LineDescriptor LineHorizontal(this IContainer container, float size) =>
         new(Por(container, new LinhaHorizontal(size)));
 
-    public static void Image(this IContainer container, byte[] imageData) => Por(container, new Imagem(imageData));
+    public static IContainer Height(this IContainer container, float value) => Por(container, new Altura(value));
+
+    public static ImageDescriptor Image(this IContainer container, byte[] imageData) =>
+        new(Por(container, new Imagem(imageData, container is Altura altura ? altura.Valor : double.PositiveInfinity)));
 
     public static void Column(this IContainer container, Action<ColumnDescriptor> handler) =>
         handler(new ColumnDescriptor(Por(container, new Coluna())));
@@ -69,6 +72,20 @@ public sealed class LineDescriptor
     public LineDescriptor LineColor(string color)
     {
         linha.Cor = color;
+        return this;
+    }
+}
+
+public sealed class ImageDescriptor
+{
+    private readonly Imagem imagem;
+
+    internal ImageDescriptor(Imagem imagem) => this.imagem = imagem;
+
+    /// <summary>A imagem cabe inteira no lugar, na largura e na altura, sem mudar a proporção.</summary>
+    public ImageDescriptor FitArea()
+    {
+        imagem.NaArea = true;
         return this;
     }
 }

@@ -150,16 +150,42 @@ internal sealed class LinhaHorizontal(double espessura) : Elemento
             area.Left, area.Top + espessura / 2, area.Right, area.Top + espessura / 2);
 }
 
-/// <summary>Uma imagem (PNG ou JPEG) na largura toda que tem, com a altura na proporção.</summary>
-internal sealed class Imagem(byte[] dados) : Elemento
+/// <summary>Um lugar de altura fixa; o filho mede-se na largura toda.</summary>
+internal sealed class Altura(double altura) : Caixa
+{
+    public double Valor { get; } = altura;
+
+    public override Tamanho Medir(Contexto c, double largura) => new(base.Medir(c, largura).Largura, Valor);
+
+    public override void Desenhar(Contexto c, XRect area) =>
+        base.Desenhar(c, new XRect(area.X, area.Y, area.Width, Valor));
+
+    public override IEnumerable<Parte> Partes(Contexto c, double largura) => [new Parte(this)];
+}
+
+/// <summary>
+/// Uma imagem (PNG ou JPEG) na largura toda que tem, com a altura na proporção; com FitArea, cabe
+/// também na altura do lugar onde está.
+/// </summary>
+internal sealed class Imagem(byte[] dados, double alturaDoLugar) : Elemento
 {
     private readonly XImage imagem = XImage.FromStream(new MemoryStream(dados));
 
-    public override Tamanho Medir(Contexto c, double largura) =>
-        new(largura, largura * imagem.PixelHeight / Math.Max(1, imagem.PixelWidth));
+    public bool NaArea { get; set; }
 
-    public override void Desenhar(Contexto c, XRect area) =>
-        c.Graficos.DrawImage(imagem, area.X, area.Y, area.Width, Medir(c, area.Width).Altura);
+    public override Tamanho Medir(Contexto c, double largura)
+    {
+        var escala = largura / Math.Max(1, imagem.PixelWidth);
+        if (NaArea)
+            escala = Math.Min(escala, alturaDoLugar / Math.Max(1, imagem.PixelHeight));
+        return new(imagem.PixelWidth * escala, imagem.PixelHeight * escala);
+    }
+
+    public override void Desenhar(Contexto c, XRect area)
+    {
+        var tamanho = Medir(c, area.Width);
+        c.Graficos.DrawImage(imagem, area.X, area.Y, tamanho.Largura, tamanho.Altura);
+    }
 }
 
 /// <summary>Itens uns por baixo dos outros, com o espaçamento entre eles; parte-se entre itens.</summary>
