@@ -55,9 +55,9 @@ public sealed class RegistoDeAbertura : IAbertura
 
         return new AberturaDoCondominio(
             DataDeArranque: condominio.DataDeArranque,
-            ValoresDeQuota: [.. condominio.ValoresDeQuota.Select(v =>
+            Vigencias: [.. condominio.ValoresDeQuota.Select(v =>
                 new VigenciaDeQuota(v.Desde, v.Quota, v.FundoDeReserva, v.TotalMensal))],
-            Contas: [.. condominio.Contas.OrderBy(c => c.Tipo).Select(c =>
+            Saldos: [.. condominio.Contas.OrderBy(c => c.Tipo).Select(c =>
                 new SaldoDeAbertura(c.Designacao, c.SaldoInicial))],
             Dividas: dividas,
             TotalEmDivida: dividas.Sum(d => d.Valor - d.ValorPago),
@@ -126,7 +126,7 @@ public sealed class RegistoDeAbertura : IAbertura
             // A component of zero creates no charge, such as a condominium with no reserve fund.
             foreach (var (tipo, em) in new (TipoDeEncargo Tipo, decimal Valor)[]
             {
-                (TipoDeEncargo.Quota, valor.Quota),
+                (TipoDeEncargo.QuotaOrdinaria, valor.Quota),
                 (TipoDeEncargo.FundoDeReserva, valor.FundoDeReserva),
             }.Where(t => t.Valor > 0m))
             {
@@ -239,7 +239,7 @@ public sealed class RegistoDeAbertura : IAbertura
         }
 
         var tipos = new List<(TipoDeEncargo Tipo, string Quando, decimal Valor)>();
-        if (pedido.Quota > 0m) tipos.Add((TipoDeEncargo.Quota, "Quota", pedido.Quota));
+        if (pedido.Quota > 0m) tipos.Add((TipoDeEncargo.QuotaOrdinaria, "Quota", pedido.Quota));
         if (pedido.FundoDeReserva > 0m) tipos.Add((TipoDeEncargo.FundoDeReserva, "Fundo de reserva", pedido.FundoDeReserva));
 
         // Filtering by year in the database narrows the query; matching by month is done in memory

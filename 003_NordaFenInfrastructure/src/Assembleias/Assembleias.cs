@@ -1,11 +1,9 @@
 using NordaFen.Application.Assembleias;
 using NordaFen.Application.Comum;
 using NordaFen.Application.ContasCorrentes;
-using NordaFen.Application.Financas;
 using NordaFen.Contracts.Assembleias;
 using NordaFen.Domain.Assembleias;
 using NordaFen.Domain.Condominios;
-using NordaFen.Domain.Financas;
 using NordaFen.Infrastructure.Data;
 using Microsoft.EntityFrameworkCore;
 

@@ -225,7 +225,7 @@ public sealed class Condominios : ICondominios
     private static void AplicarSaldos(Domain.Condominios.Condominio condominio, PedidoDeCondominio pedido)
     {
         condominio.DefinirSaldoInicial(TipoDeConta.DepositosAOrdem, pedido.SaldoDepositosAOrdem);
-        condominio.DefinirSaldoInicial(TipoDeConta.FundoDeReserva, pedido.SaldoFundoDeReserva);
+        condominio.DefinirSaldoInicial(TipoDeConta.FundoComumDeReserva, pedido.SaldoFundoDeReserva);
         condominio.DefinirSaldoInicial(TipoDeConta.Caixa, pedido.SaldoCaixa);
     }
 

@@ -94,7 +94,7 @@ public sealed class RegistoDasContas : IContas
             // 120.
             umaQueJa += mov.Entrada - mov.Saida;
             movimentosDoExtracto.Add(new MovimentoDaConta(mov.Data, mov.Tipo, mov.Descricao,
-                mov.Entrada, mov.Saida, SaldoDepoisDeste: umaQueJa, mov.TransferenciaId));
+                mov.Entrada, mov.Saida, Saldo: umaQueJa, mov.TransferenciaId));
         }
 
         return new ExtratoDaConta(NomeNaApi(tipo), condominio.Conta(tipo).Designacao,
@@ -177,7 +177,7 @@ public sealed class RegistoDasContas : IContas
                                     .Join(_db.Encargos,
                                         i => i.EncargoId, e => e.Id,
                                         (i, e) => new { i.Valor, e.Tipo })
-                                    .Where(x => x.Tipo == TipoDeEncargo.FundoComumDeReserva)
+                                    .Where(x => x.Tipo == TipoDeEncargo.FundoDeReserva)
                                     .Select(x => x.Valor)
                                     .ToListAsync(ct);
         var depositos = saidasParaOFundo.Sum();
@@ -196,7 +196,7 @@ public sealed class RegistoDasContas : IContas
         var partida = condominio.FundoDeReservaNaDoNoArranque;
         // Starting at 1000, with 250 collected and 200 already moved in, 1050 is still to move.
         return new FundoDeReservaPorTransferir(partida, depositos, levantamentos,
-            Saldo: partida + depositos - levantamentos);
+            PorTransferir: partida + depositos - levantamentos);
     }
 
     /// <summary>
@@ -292,7 +292,7 @@ public sealed class RegistoDasContas : IContas
     private static int Ordem(TipoDeConta tipo) => tipo switch
     {
         TipoDeConta.DepositosAOrdem => 0,
-        TipoDeConta.Operacional => 1,
+        TipoDeConta.Caixa => 1,
         _ => 2,
     };
 
@@ -305,14 +305,14 @@ public sealed class RegistoDasContas : IContas
     };
 
     /// <summary>
-    /// The reverse of NomeNaApi: "Caixa" is the name of the Operacional account. Any other text,
+    /// The reverse of NomeNaApi: "Caixa" is the name of the Caixa account. Any other text,
     /// including a different letter case, is rejected.
     /// </summary>
     private static TipoDeConta ContaDe(string conta) => conta switch
     {
         "DepositosAOrdem" => TipoDeConta.DepositosAOrdem,
         "FundoComumDeReserva" => TipoDeConta.FundoComumDeReserva,
-        "Caixa" => TipoDeConta.Operacional,
+        "Caixa" => TipoDeConta.Caixa,
         _ => throw new PedidoInvalido($"Conta desconhecida: '{conta}'."),
     };
 

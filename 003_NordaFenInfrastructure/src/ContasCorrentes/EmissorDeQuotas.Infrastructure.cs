@@ -55,7 +55,7 @@ public sealed class EmissorDeQuotas : IEmissorDeQuotas
         // O regime do próprio condomínio decide como se calculam as quotas; o pedido não o traz.
         var regime = await _db.Condominios
             .Where(c => c.Id == condominioId)
-            .Select(c => c.Regime)
+            .Select(c => (RegimeDeQuotas?)c.Regime)
             .SingleOrDefaultAsync(ct)
             ?? throw new PedidoInvalido("O condomínio escolhido já não existe.");
 

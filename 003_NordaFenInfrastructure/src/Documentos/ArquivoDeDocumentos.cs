@@ -136,7 +136,7 @@ public sealed class ArquivoDeDocumentos(
     /// Yields null both when the document is missing or hidden from residents (soVisiveis) and when
     /// it has no stored content row, so callers cannot tell these cases apart.
     /// </summary>
-    public async Task<(byte[] Conteudo, string TipoDeConteudo, string NomeDoFicheiro)?> FicheiroAsync(
+    public async Task<(byte[] Conteudo, string NomeDoFicheiro, string TipoDeConteudo)?> FicheiroAsync(
         Guid documentoId, bool soVisiveis, CancellationToken ct = default)
     {
         var documento = await db.Documentos.AsNoTracking()
@@ -153,7 +153,7 @@ public sealed class ArquivoDeDocumentos(
         if (bytes is null)
             return null;
 
-        return (bytes, documento.TipoDeConteudo, documento.NomeDoFicheiro);
+        return (bytes, documento.NomeDoFicheiro, documento.TipoDeConteudo);
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ public sealed class PortalDoCondomino : IPortal
     }
 
     /// <inheritdoc />
-    public async Task<(byte[] Conteudo, string NomeDoFicheiro)?> PdfDoReciboAsync(
+    public async Task<(byte[] Pdf, string NomeDoFicheiro)?> PdfDoReciboAsync(
         Guid reciboId, CancellationToken ct = default)
     {
         var (condominoId, _) = await CondominoAsync(ct);

@@ -593,7 +593,7 @@ public sealed class Recibos(
     public Task<ConfiguracaoDosRecibos> RemoverAssinaturaAsync(CancellationToken ct = default) =>
         AlterarDadosAsync(d => d.RemoverAssinatura(), ct);
 
-    public async Task<(byte[] Bytes, string Tipo)?> AssinaturaAsync(CancellationToken ct = default)
+    public async Task<(byte[] Imagem, string TipoDeConteudo)?> AssinaturaAsync(CancellationToken ct = default)
     {
         DadosDosRecibos? dados = await db.DadosDosRecibos.AsNoTracking().SingleOrDefaultAsync(ct);
 
@@ -778,7 +778,7 @@ public sealed class Recibos(
         ModoDePagamento.Numerario => "Numerário",
         ModoDePagamento.Cheque => "Cheque",
         ModoDePagamento.DebitoDireto => "Débito directo",
-        ModoDePagamento.Mbw => "MB WAY",
+        ModoDePagamento.MbWay => "MB WAY",
         _ => "Outro",
     };
 }

@@ -15,6 +15,8 @@ namespace NordaFen.Infrastructure.Sqlite.Migrations
             public global::Microsoft.EntityFrameworkCore.Migrations.Operations.Builders.OperationBuilder<global::Microsoft.EntityFrameworkCore.Migrations.Operations.AddColumnOperation> pagamento_id { get; set; }
 
             public global::Microsoft.EntityFrameworkCore.Migrations.Operations.Builders.OperationBuilder<global::Microsoft.EntityFrameworkCore.Migrations.Operations.AddColumnOperation> encargo_id { get; set; }
+
+            public global::Microsoft.EntityFrameworkCore.Migrations.Operations.Builders.OperationBuilder<global::Microsoft.EntityFrameworkCore.Migrations.Operations.AddColumnOperation> valor { get; set; }
         }
 
         private sealed partial class ImputacoesConstraints
