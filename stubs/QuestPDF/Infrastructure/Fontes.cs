@@ -29,7 +29,7 @@ internal sealed class Fontes : IFontResolver
 
     private Fontes()
     {
-        var par = Candidatas.FirstOrDefault(p => File.Exists(p.Normal));
+        var par = Candidatas.FirstOrDefault(p => Path.IsPathRooted(p.Normal) && File.Exists(p.Normal));
         normal = par.Normal ?? throw new InvalidOperationException(
             "Não há fonte para o PDF nesta máquina: instale fonts-dejavu-core (Debian) ou fonts-liberation.");
         negrito = File.Exists(par.Negrito) ? par.Negrito : null;

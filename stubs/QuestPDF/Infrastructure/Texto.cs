@@ -35,7 +35,7 @@ internal sealed partial class Texto : Elemento
         {
             while (actual.Count > 0 && actual[^1].Espaco)
                 actual.RemoveAt(actual.Count - 1);
-            var fontes = actual.Select(p => p.Fonte).DefaultIfEmpty(Fonte(c, new TextStyle())).ToList();
+            var fontes = actual.Select(p => p.Fonte).DefaultIfEmpty(Fonte(c, Estilo)).ToList();
             linhas.Add(new LinhaDeTexto(actual, fontes.Max(f => f.GetHeight()), fontes.Max(Subida), justificar));
             actual = new List<Palavra>();
             x = 0;
