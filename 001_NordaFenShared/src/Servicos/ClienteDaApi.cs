@@ -76,9 +76,9 @@ public sealed class ClienteDaApi
     public async Task EscolherCondominioAsync(Guid condominioId, CancellationToken ct = default)
     {
         // This goes through EnviarAsync, so it sends the current token and may renew it first. The
-        // renewal token placed in the body is read before that renewal, when the request is built.
-        var resposta = await EnviarAsync(HttpMethod.Post, "auth/condominio",
-            new PedidoDeEscolhaDeCondominio(condominioId, _sessao.TokenDeRenovacao ?? ""), ct);
+        // body is built on each send, so it carries the renewal token as it stands after that renewal.
+        var resposta = await EnviarAsync(HttpMethod.Post, "auth/condominio", new Func<HttpContent>(() =>
+            JsonContent.Create(new PedidoDeEscolhaDeCondominio(condominioId, _sessao.TokenDeRenovacao ?? ""))), ct);
 
         // A 403 here means the user no longer has access to the requested condominium. It is not
         // the generic "sessão expirou" message.
