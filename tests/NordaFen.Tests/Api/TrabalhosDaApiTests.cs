@@ -151,12 +151,13 @@ public class TrabalhosDaApiTests
         Assert.Equal(new DateOnly(2025, 1, 12), (await api.CorrigirDataDoReciboAsync(recibo.Id, new DateOnly(2025, 1, 12))).Data);
         Assert.True((await api.AnularReciboAsync(recibo.Id, "Engano no valor")).Anulado);
 
-        var emDivida = (await api.ProporReciboAsync(new PedidoDePropostaDeRecibo(fracao.Id, 0m))).DividaTotal;
+        async Task<decimal> DividaAsync() => (await api.ProporReciboAsync(new PedidoDePropostaDeRecibo(fracao.Id, 1m))).DividaTotal;
+        var emDivida = await DividaAsync();
         var encargo = (await api.ProporReciboAsync(new PedidoDePropostaDeRecibo(fracao.Id, fevereiro.TotalEmitido))).Linhas[0].EncargoId!.Value;
         await api.PerdoarDividaAsync(encargo, "Acordo em assembleia");
-        Assert.True((await api.ProporReciboAsync(new PedidoDePropostaDeRecibo(fracao.Id, 0m))).DividaTotal < emDivida);
+        Assert.True(await DividaAsync() < emDivida);
         await api.DesfazerPerdaoAsync(encargo);
-        Assert.Equal(emDivida, (await api.ProporReciboAsync(new PedidoDePropostaDeRecibo(fracao.Id, 0m))).DividaTotal);
+        Assert.Equal(emDivida, await DividaAsync());
     }
 
     [Fact]
@@ -188,7 +189,8 @@ public class TrabalhosDaApiTests
 
         var previsao = await api.PreverSeguroAsync(300m);
         Assert.All(previsao.Partes, p => Assert.Equal(150m, p.Valor));
-        var seguro = await api.EmitirSeguroAsync(new PedidoDeSeguro(2025, 300m, new DateOnly(2025, 3, 31)));
+        var vencimento = DateOnly.FromDateTime(DateTime.Today).AddMonths(1);
+        var seguro = await api.EmitirSeguroAsync(new PedidoDeSeguro(vencimento.Year, 300m, vencimento));
         Assert.Equal(2, Assert.Single(await api.ListarSegurosAsync()).Fracoes);
         Assert.True((await api.AnularSeguroAsync(seguro.Id)).Anulado);
     }
