@@ -11,10 +11,10 @@ entrada padrão (quando é um tubo), e tira então o certificado do armazém.
 
     /usr/bin/python3 stubs/smtp/servidor_smtp.py PORTA PASTA UTILIZADOR SENHA
 """
-import asyncio, os, shutil, signal, ssl, stat, subprocess, sys, tempfile, time, warnings
+import asyncio, logging, os, shutil, signal, ssl, stat, subprocess, sys, tempfile, time
 from aiosmtpd.smtp import SMTP, AuthResult, LoginPassword
 
-warnings.filterwarnings("ignore", "Session.login_data")  # aviso do próprio aiosmtpd
+logging.getLogger("mail.log").setLevel(logging.ERROR)  # cala o aviso do aiosmtpd a cada AUTH
 porta, pasta, utilizador, senha = int(sys.argv[1]), sys.argv[2], sys.argv[3], sys.argv[4]
 os.makedirs(pasta, exist_ok=True)
 
