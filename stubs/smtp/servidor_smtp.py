@@ -11,7 +11,7 @@ entrada padrão (quando é um tubo), e tira então o certificado do armazém.
 
     /usr/bin/python3 stubs/smtp/servidor_smtp.py PORTA PASTA UTILIZADOR SENHA
 """
-import asyncio, logging, os, shutil, signal, ssl, stat, subprocess, sys, tempfile, time
+import asyncio, fcntl, logging, os, shutil, signal, ssl, stat, subprocess, sys, tempfile, time
 from aiosmtpd.smtp import SMTP, AuthResult, LoginPassword
 
 logging.getLogger("mail.log").setLevel(logging.ERROR)  # cala o aviso do aiosmtpd a cada AUTH
@@ -28,8 +28,17 @@ subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-da
                 "-addext", "keyUsage=critical,digitalSignature,keyEncipherment,keyCertSign",
                 "-addext", "extendedKeyUsage=serverAuth"], check=True, capture_output=True)
 confiado = f"/usr/local/share/ca-certificates/nordafen-smtp-{porta}.crt"
+
+
+def actualizar_o_armazem():
+    # Um update-ca-certificates de cada vez, se vários servidores arrancam ou param juntos.
+    with open("/tmp/nordafen-smtp.lock", "w") as trinco:
+        fcntl.flock(trinco, fcntl.LOCK_EX)
+        subprocess.run(["update-ca-certificates"], check=True, capture_output=True)
+
+
 shutil.copyfile(certificado, confiado)
-subprocess.run(["update-ca-certificates"], check=True, capture_output=True)
+actualizar_o_armazem()
 contexto = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
 contexto.load_cert_chain(certificado, chave)
 
@@ -65,5 +74,5 @@ try:
 finally:
     servidor.close()
     os.remove(confiado)
-    subprocess.run(["update-ca-certificates"], capture_output=True)
+    actualizar_o_armazem()
     shutil.rmtree(temporaria, ignore_errors=True)

@@ -8,7 +8,9 @@ namespace NordaFen.Tests.Correio;
 /// <summary>
 /// O servidor SMTP local de stubs/smtp, arrancado numa porta livre para os testes: STARTTLS com um
 /// certificado para localhost, AUTH de um só utilizador, e cada mensagem gravada como .eml numa
-/// pasta temporária. Pára quando se fecha a entrada padrão do processo.
+/// pasta temporária. Pára quando se fecha a entrada padrão do processo. Um só por execução dos
+/// ensaios (a colecção <see cref="ColeccaoDoCorreio"/>): o .NET relê o armazém de confiança só de
+/// tantos em tantos segundos, e um segundo certificado podia ainda não estar lá.
 /// </summary>
 public sealed class ServidorSmtpLocal : IDisposable
 {
@@ -66,4 +68,10 @@ public sealed class ServidorSmtpLocal : IDisposable
         }
         throw new FileNotFoundException("stubs/smtp/servidor_smtp.py não encontrado.");
     }
+}
+
+[CollectionDefinition(Nome)]
+public sealed class ColeccaoDoCorreio : ICollectionFixture<ServidorSmtpLocal>
+{
+    public const string Nome = "Correio";
 }
