@@ -106,7 +106,8 @@ public class CorreioTests(ServidorSmtpLocal servidor)
 
         // Ligado: a página envia logo a seguir a emitir.
         Assert.True((await api.DefinirEnvioAoEmitirAsync(true)).EnviarAoEmitir);
-        Assert.Equal((true, true), ((await api.EstadoDoEmailAsync()).Configurado, (await api.EstadoDoEmailAsync()).EnviarAoEmitir));
+        var estado = await api.EstadoDoEmailAsync();
+        Assert.Equal((true, true), (estado.Configurado, estado.EnviarAoEmitir));
         var primeiro = await ReciboAsync(api, fracoes[0].Fracao);
         Assert.Equal(EstadosDoEnvio.Enviado, (await api.EnviarReciboPorEmailAsync(primeiro.Id)).Estado);
         var anexo = (MimePart)Assert.Single(Assert.Single(servidor.MensagensPara(email)).Attachments);
