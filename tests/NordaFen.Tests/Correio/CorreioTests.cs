@@ -13,8 +13,7 @@ namespace NordaFen.Tests.Correio;
 /// O correio pela API a correr e pelo ClienteDaApi, com Email:* apontado ao servidor SMTP local:
 /// convites ao portal, reposição da senha e recibos por email.
 /// </summary>
-[Collection(ColeccaoDoCorreio.Nome)]
-public class CorreioTests(ServidorSmtpLocal servidor)
+public class CorreioTests(ServidorSmtpLocal servidor) : IClassFixture<ServidorSmtpLocal>
 {
     private const string SenhaDoPortal = "Senha-Do-Portal-1";
 

@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using MailKit.Net.Smtp;
+using MailKit.Security;
 using MimeKit;
 
 namespace NordaFen.Tests.Correio;
@@ -8,9 +10,7 @@ namespace NordaFen.Tests.Correio;
 /// <summary>
 /// O servidor SMTP local de stubs/smtp, arrancado numa porta livre para os testes: STARTTLS com um
 /// certificado para localhost, AUTH de um só utilizador, e cada mensagem gravada como .eml numa
-/// pasta temporária. Pára quando se fecha a entrada padrão do processo. Um só por execução dos
-/// ensaios (a colecção <see cref="ColeccaoDoCorreio"/>): o .NET relê o armazém de confiança só de
-/// tantos em tantos segundos, e um segundo certificado podia ainda não estar lá.
+/// pasta temporária. Pára quando se fecha a entrada padrão do processo.
 /// </summary>
 public sealed class ServidorSmtpLocal : IDisposable
 {
@@ -40,6 +40,22 @@ public sealed class ServidorSmtpLocal : IDisposable
         _processo = Process.Start(arranque)!;
         if (_processo.StandardOutput.ReadLine() != "pronto")
             throw new InvalidOperationException("O servidor SMTP local não arrancou (python3-aiosmtpd e openssl instalados? corre como root?).");
+
+        // O .NET relê o armazém de confiança só de tantos em tantos segundos: espera-se que já
+        // confie no certificado novo, para um segundo servidor no mesmo processo.
+        for (var limite = DateTime.UtcNow.AddSeconds(15); ; Thread.Sleep(500))
+        {
+            using var cliente = new SmtpClient();
+            try
+            {
+                cliente.Connect("localhost", Porta, SecureSocketOptions.StartTls);
+                cliente.Disconnect(quit: true);
+                break;
+            }
+            catch (SslHandshakeException) when (DateTime.UtcNow < limite)
+            {
+            }
+        }
     }
 
     /// <summary>As mensagens recebidas para um endereço, pela ordem de chegada.</summary>
@@ -68,10 +84,4 @@ public sealed class ServidorSmtpLocal : IDisposable
         }
         throw new FileNotFoundException("stubs/smtp/servidor_smtp.py não encontrado.");
     }
-}
-
-[CollectionDefinition(Nome)]
-public sealed class ColeccaoDoCorreio : ICollectionFixture<ServidorSmtpLocal>
-{
-    public const string Nome = "Correio";
 }
