@@ -16,7 +16,9 @@ if [ ! -s "$PG_DADOS/PG_VERSION" ]; then
     install -d -o postgres -g postgres -m 700 "$PG_DADOS"
     runuser -u postgres -- "$PG_BIN/initdb" -D "$PG_DADOS" -U postgres -A trust -E UTF8 >/dev/null
 fi
-if ! runuser -u postgres -- "$PG_BIN/pg_ctl" -D "$PG_DADOS" status >/dev/null 2>&1; then
+# Um servidor que ficou de uma execução anterior serve; um que morreu deixa o postmaster.pid para trás.
+if ! "$PG_BIN/pg_isready" -q -h 127.0.0.1 -p "$PG_PORTA"; then
+    rm -f "$PG_DADOS/postmaster.pid"
     runuser -u postgres -- "$PG_BIN/pg_ctl" -D "$PG_DADOS" -w -l "$PG_DADOS/servidor.log" \
         -o "-p $PG_PORTA -c listen_addresses=127.0.0.1 -k $PG_DADOS" start >/dev/null
 fi
