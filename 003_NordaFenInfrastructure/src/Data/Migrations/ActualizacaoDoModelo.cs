@@ -5,7 +5,12 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace NordaFen.Infrastructure.Data.Migrations
 {
-    /// <inheritdoc />
+    /// <summary>
+    /// Do modelo de ArquivoDeDocumentos ao actual: os envios de recibos, as transferências entre contas,
+    /// o perdão de dívidas, as obras nas despesas, os convites ao portal, o capital seguro das fracções e
+    /// as mensagens dos recibos. Saem fracoes.aderente_ao_seguro, que deixou de se gravar, e
+    /// dados_dos_recibos.conta_bancaria, que o modelo já não tem.
+    /// </summary>
     public partial class ActualizacaoDoModelo : Migration
     {
         /// <inheritdoc />

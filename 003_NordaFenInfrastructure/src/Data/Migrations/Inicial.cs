@@ -6,7 +6,10 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 namespace NordaFen.Infrastructure.Data.Migrations
 {
-    /// <inheritdoc />
+    /// <summary>
+    /// O esquema de partida em PostgreSQL: o modelo de DadosDosRecibos sem o que essa migração
+    /// acrescenta (a coluna pagamentos.referente e a tabela dados_dos_recibos).
+    /// </summary>
     public partial class Inicial : Migration
     {
         /// <inheritdoc />
