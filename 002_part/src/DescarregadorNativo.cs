@@ -19,7 +19,7 @@ public sealed class DescarregadorNativo : IDescarregador
     public async Task GuardarAsync(string nome, string tipo, byte[] conteudo)
     {
         var extensao = Path.GetExtension(nome);
-        var filtros = extensao.Length > 0 ? new[] { (tipo, new[] { "*" + extensao }) } : null;
+        var filtros = extensao.Length > 0 ? new[] { (extensao.TrimStart('.').ToUpperInvariant(), new[] { "*" + extensao }) } : null;
         var caminho = await _janela.Janela!.ShowSaveFileAsync(
             "Guardar " + nome,
             Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
