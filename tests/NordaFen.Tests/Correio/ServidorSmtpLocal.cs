@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using MailKit.Net.Smtp;
+using MailKit.Security;
 using MimeKit;
 
 namespace NordaFen.Tests.Correio;
@@ -38,6 +40,22 @@ public sealed class ServidorSmtpLocal : IDisposable
         _processo = Process.Start(arranque)!;
         if (_processo.StandardOutput.ReadLine() != "pronto")
             throw new InvalidOperationException("O servidor SMTP local não arrancou (python3-aiosmtpd e openssl instalados? corre como root?).");
+
+        // O .NET relê o armazém de confiança só de tantos em tantos segundos: espera-se que já
+        // confie no certificado novo, para um segundo servidor no mesmo processo.
+        for (var limite = DateTime.UtcNow.AddSeconds(15); ; Thread.Sleep(500))
+        {
+            using var cliente = new SmtpClient();
+            try
+            {
+                cliente.Connect("localhost", Porta, SecureSocketOptions.StartTls);
+                cliente.Disconnect(quit: true);
+                break;
+            }
+            catch (SslHandshakeException) when (DateTime.UtcNow < limite)
+            {
+            }
+        }
     }
 
     /// <summary>As mensagens recebidas para um endereço, pela ordem de chegada.</summary>
