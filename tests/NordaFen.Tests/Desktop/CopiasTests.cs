@@ -68,17 +68,24 @@ public class CopiasTests
     {
         using var pasta = new PastaDeEnsaio();
         var dados = PastaDeDados.Garantir();
-        using (var ligacao = new SqliteConnection($"Data Source={dados.BaseDeDados};Pooling=False"))
+        object? Sql(string ficheiro, string sql)
         {
+            using var ligacao = new SqliteConnection($"Data Source={ficheiro};Pooling=False");
             ligacao.Open();
             using var comando = ligacao.CreateCommand();
-            comando.CommandText = "CREATE TABLE t (x); INSERT INTO t VALUES (1)";
-            comando.ExecuteNonQuery();
+            comando.CommandText = sql;
+            return comando.ExecuteScalar();
         }
+        Sql(dados.BaseDeDados, "CREATE TABLE t (x); INSERT INTO t VALUES (1)");
 
         CopiasNoArranque.Aplicar(dados);
+        Sql(dados.BaseDeDados, "INSERT INTO t VALUES (2)");
         CopiasNoArranque.Aplicar(dados);
-        Assert.Equal([$"automatica-{DateTime.Now:yyyy-MM-dd}.db"], Directory.GetFiles(dados.Copias).Select(Path.GetFileName));
+
+        // A do dia é a do primeiro arranque: o segundo não a refaz.
+        var copia = Assert.Single(Directory.GetFiles(dados.Copias));
+        Assert.Equal($"automatica-{DateTime.Now:yyyy-MM-dd}.db", Path.GetFileName(copia));
+        Assert.Equal(1L, Sql(copia, "SELECT count(*) FROM t"));
 
         // O último arranque foi de outra versão: antes de a nova abrir a base, fica uma cópia.
         File.WriteAllText(dados.RegistoDasCopias, """{"UltimaVersao":"0.9.0"}""");
