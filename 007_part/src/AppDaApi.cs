@@ -46,6 +46,8 @@ public static class AppDaApi
         return app;
     }
 
+    private const string Ilegivel = "O pedido não se consegue ler: os dados não vêm na forma esperada.";
+
     /// <summary>
     /// Os erros na forma que o cliente lê (<c>ClienteDaApi.ExtrairMensagemAsync</c>): uma string
     /// JSON com a mensagem. Pedido inválido é 400, em conflito é 409; o resto é 500 sem pormenores.
@@ -62,7 +64,8 @@ public static class AppDaApi
             {
                 PedidoInvalido => (StatusCodes.Status400BadRequest, erro.Message),
                 PedidoEmConflito => (StatusCodes.Status409Conflict, erro.Message),
-                BadHttpRequestException invalido => (invalido.StatusCode, "O pedido não se consegue ler: os dados não vêm na forma esperada."),
+                BadHttpRequestException invalido => (invalido.StatusCode, Ilegivel),
+                System.Text.Json.JsonException => (StatusCodes.Status400BadRequest, Ilegivel),
                 _ => (StatusCodes.Status500InternalServerError, "Ocorreu um erro inesperado no servidor."),
             };
             if (estado >= StatusCodes.Status500InternalServerError)

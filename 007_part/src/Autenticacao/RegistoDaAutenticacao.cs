@@ -45,6 +45,8 @@ public static class RegistoDaAutenticacao
         servicos.AddIdentityCore<Utilizador>(opcoes =>
             {
                 opcoes.Password.RequiredLength = 10;
+                // O email é o nome de entrada: o Identity confere-o (InvalidEmail, MensagensDoIdentity).
+                opcoes.User.RequireUniqueEmail = true;
                 opcoes.Lockout.AllowedForNewUsers = true;
             })
             .AddEntityFrameworkStores<NordaFenDbContext>();

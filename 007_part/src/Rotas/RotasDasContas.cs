@@ -28,8 +28,8 @@ public static class RotasDasContas
 
         var correntes = rotas.MapGroup("conta-corrente").SoAdministrador();
         correntes.MapGet("", (IConsultaDeContasCorrentes consulta, CancellationToken ct) => consulta.ResumoAsync(ct));
-        correntes.MapGet("fracoes/{fracaoId:guid}", (Guid fracaoId, IConsultaDeContasCorrentes consulta, CancellationToken ct) =>
-            consulta.ExtratoAsync(fracaoId, ct));
+        correntes.MapGet("fracoes/{fracaoId:guid}", async (Guid fracaoId, IConsultaDeContasCorrentes consulta, CancellationToken ct) =>
+            OuNaoEncontrado(await consulta.ExtratoAsync(fracaoId, ct)));
         correntes.MapPost("pagamentos", (PedidoDePagamento pedido, IRegistoDePagamentos registo, CancellationToken ct) =>
             registo.RegistarAsync(pedido, ct));
         correntes.MapGet("emissoes", (IEmissorDeQuotas emissor, CancellationToken ct) => emissor.ListarAsync(ct));

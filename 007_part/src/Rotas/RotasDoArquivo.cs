@@ -42,7 +42,7 @@ public static class RotasDoArquivo
             CancellationToken ct) => arquivo.AlterarAsync(documentoId, pedido, ct)).SoAdministrador();
         documentos.MapDelete("{documentoId:guid}", (Guid documentoId, IArquivoDeDocumentos arquivo, CancellationToken ct) =>
             arquivo.RemoverAsync(documentoId, ct)).SoAdministrador();
-        documentos.MapGet("tipos", (IArquivoDeDocumentos arquivo, CancellationToken ct) => arquivo.TiposAsync(ct));
+        documentos.MapGet("tipos", (IArquivoDeDocumentos arquivo, CancellationToken ct) => arquivo.TiposAsync(ct)).SoAdministrador();
         documentos.MapPost("tipos", (PedidoDeTipoDeDocumento pedido, IArquivoDeDocumentos arquivo, CancellationToken ct) =>
             arquivo.CriarTipoAsync(pedido, ct)).SoAdministrador();
         documentos.MapPut("tipos/{tipoId:guid}", (Guid tipoId, PedidoDeTipoDeDocumento pedido, IArquivoDeDocumentos arquivo,
