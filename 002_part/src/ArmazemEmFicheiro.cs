@@ -36,7 +36,7 @@ public sealed class ArmazemEmFicheiro : IArmazemDeSessao
     /// <summary>Escreve ao lado e troca de uma vez: nunca fica meio ficheiro.</summary>
     public async Task GuardarAsync(SessaoGuardada sessao)
     {
-        var temporario = _dados.Sessao + ".novo";
+        var temporario = $"{_dados.Sessao}.{Guid.NewGuid():N}.novo";
         await File.WriteAllTextAsync(temporario, _protecao.Proteger(JsonSerializer.Serialize(sessao)));
         File.Move(temporario, _dados.Sessao, overwrite: true);
     }

@@ -34,7 +34,7 @@ public sealed class ServicoDeActualizacoes
                 ? manifesto
                 : null;
         }
-        catch (Exception erro) when (erro is HttpRequestException or JsonException or TaskCanceledException or NotSupportedException or UriFormatException)
+        catch (Exception)
         {
             return null;
         }

@@ -73,7 +73,7 @@ public sealed class CopiasDeSeguranca : ICopiasDeSeguranca
             Legivel(() => File.Copy(caminho, _dados.CopiaARepor, overwrite: true));
         });
 
-        // A janela só existe depois da Build: sem ela não há o que fechar nem reabrir.
+        // Sem janela (os testes chamam-no sem ela) não há o que fechar nem reabrir.
         if (_janela.Janela is { } janela)
         {
             AppDomain.CurrentDomain.ProcessExit += (_, _) => Reabrir();

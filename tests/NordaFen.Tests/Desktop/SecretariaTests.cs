@@ -105,7 +105,7 @@ public class SecretariaTests(ServidorSmtpLocal smtp) : IClassFixture<ServidorSmt
             }
 
             Assert.Contains("99.0.0", await AvisoAsync("99.0.0"));
-            Assert.DoesNotContain("alert", await AvisoAsync(typeof(CopiasNoArranque).Assembly.GetName().Version!.ToString(3)));
+            Assert.DoesNotContain("alert", await AvisoAsync(typeof(CopiasNoArranque).Assembly.GetName().Version!.ToString()));
         }
         finally
         {
