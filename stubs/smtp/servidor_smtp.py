@@ -6,8 +6,9 @@ e corre com /usr/bin/python3. Escuta em 127.0.0.1 na porta dada, oferece STARTTL
 certificado para localhost feito no arranque (openssl) e posto no armazém de confiança da máquina
 (/usr/local/share/ca-certificates + update-ca-certificates, que o .NET lê em Linux — por isso corre
 como root), aceita AUTH PLAIN/LOGIN de um só utilizador e grava cada mensagem recebida como .eml
-na pasta dada. Escreve "pronto" quando aceita ligações; pára com Ctrl-C, SIGTERM ou ao fechar-se a
-entrada padrão (quando é um tubo), e tira então o certificado do armazém.
+na pasta dada. Escreve "pronto <porta>" quando aceita ligações (a porta 0 escolhe uma livre);
+pára com Ctrl-C, SIGTERM ou ao fechar-se a entrada padrão (quando é um tubo), e tira então o
+certificado do armazém.
 
     /usr/bin/python3 stubs/smtp/servidor_smtp.py PORTA PASTA UTILIZADOR SENHA
 """
@@ -27,7 +28,6 @@ subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-da
                 "-addext", "basicConstraints=critical,CA:TRUE",
                 "-addext", "keyUsage=critical,digitalSignature,keyEncipherment,keyCertSign",
                 "-addext", "extendedKeyUsage=serverAuth"], check=True, capture_output=True)
-confiado = f"/usr/local/share/ca-certificates/nordafen-smtp-{porta}.crt"
 
 
 def actualizar_o_armazem():
@@ -37,8 +37,6 @@ def actualizar_o_armazem():
         subprocess.run(["update-ca-certificates"], check=True, capture_output=True)
 
 
-shutil.copyfile(certificado, confiado)
-actualizar_o_armazem()
 contexto = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
 contexto.load_cert_chain(certificado, chave)
 
@@ -64,15 +62,20 @@ servidor = ciclo.run_until_complete(ciclo.create_server(
     lambda: SMTP(Gravador(), hostname="localhost", tls_context=contexto, require_starttls=True,
                  authenticator=autenticar, auth_required=True),
     "127.0.0.1", porta))
+porta = servidor.sockets[0].getsockname()[1]  # a porta 0 deixa o sistema escolher uma livre
+confiado = f"/usr/local/share/ca-certificates/nordafen-smtp-{porta}.crt"
 for sinal in (signal.SIGINT, signal.SIGTERM):
     ciclo.add_signal_handler(sinal, ciclo.stop)
 if stat.S_ISFIFO(os.fstat(0).st_mode):  # quem o arranca por um tubo pára-o ao fechá-lo
     ciclo.add_reader(0, lambda: os.read(0, 65536) or ciclo.stop())
-print("pronto", flush=True)
 try:
+    shutil.copyfile(certificado, confiado)
+    actualizar_o_armazem()
+    print(f"pronto {porta}", flush=True)
     ciclo.run_forever()
 finally:
     servidor.close()
-    os.remove(confiado)
-    actualizar_o_armazem()
+    if os.path.exists(confiado):
+        os.remove(confiado)
+        actualizar_o_armazem()
     shutil.rmtree(temporaria, ignore_errors=True)

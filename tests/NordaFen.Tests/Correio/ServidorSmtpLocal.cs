@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using MailKit.Net.Smtp;
 using MailKit.Security;
 using MimeKit;
@@ -24,22 +22,17 @@ public sealed class ServidorSmtpLocal : IDisposable
 
     public ServidorSmtpLocal()
     {
-        // Uma porta livre agora: o sistema escolhe-a e larga-a logo a seguir.
-        using (var escuta = new TcpListener(IPAddress.Loopback, 0))
-        {
-            escuta.Start();
-            Porta = ((IPEndPoint)escuta.LocalEndpoint).Port;
-        }
-
         var arranque = new ProcessStartInfo("/usr/bin/python3")
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
-            ArgumentList = { Guiao(), Porta.ToString(), Pasta, Utilizador, Senha }
+            // A porta 0: o servidor escolhe uma livre e di-la na linha "pronto <porta>".
+            ArgumentList = { Guiao(), "0", Pasta, Utilizador, Senha }
         };
         _processo = Process.Start(arranque)!;
-        if (_processo.StandardOutput.ReadLine() != "pronto")
+        if (_processo.StandardOutput.ReadLine()?.Split(' ') is not ["pronto", var porta])
             throw new InvalidOperationException("O servidor SMTP local não arrancou (python3-aiosmtpd e openssl instalados? corre como root?).");
+        Porta = int.Parse(porta);
 
         // O .NET relê o armazém de confiança só de tantos em tantos segundos: espera-se que já
         // confie no certificado novo, para um segundo servidor no mesmo processo.
