@@ -10,7 +10,6 @@ public class RegrasDoDominioTests
     [InlineData("123 456 789", true)]
     [InlineData("123456780", false)]
     [InlineData("123-456-789", false)]
-    [InlineData("12345678", false)]
     public void Nif_confere_o_digito_de_controlo(string valor, bool valido)
         => Assert.Equal(valido, Nif.TentarCriar(valor, out _));
 

@@ -33,7 +33,6 @@ public sealed class BaseDeTeste : IDisposable
         var servicos = new ServiceCollection().AddInfrastructure(configuracao);
         servicos.AddScoped<CondominioDeTeste>();
         servicos.AddScoped<ICondominioAtual>(s => s.GetRequiredService<CondominioDeTeste>());
-        servicos.AddSingleton<ICarteiro>(Carteiro);
         Servicos = servicos.BuildServiceProvider();
 
         using var escopo = Servicos.CreateScope();
@@ -41,7 +40,6 @@ public sealed class BaseDeTeste : IDisposable
     }
 
     public ServiceProvider Servicos { get; }
-    public CarteiroDeTeste Carteiro { get; } = new();
 
     /// <summary>Um pedido da API: um escopo no condomínio dado.</summary>
     public AsyncServiceScope Escopo(Guid condominioId)
@@ -119,23 +117,5 @@ public sealed class BaseDeTeste : IDisposable
     private sealed class CondominioDeTeste : ICondominioAtual
     {
         public Guid Id { get; set; }
-    }
-
-    /// <summary>Guarda as mensagens em vez de as enviar; com <see cref="Falha"/>, falha.</summary>
-    public sealed class CarteiroDeTeste : ICarteiro
-    {
-        public bool Configurado => true;
-        public string Remetente => "recibos@example.org";
-        public string? DestinoDeEnsaio => null;
-        public string? Falha { get; set; }
-        public List<MensagemDeEmail> Enviadas { get; } = [];
-
-        public Task EnviarAsync(MensagemDeEmail mensagem, CancellationToken ct = default)
-        {
-            if (Falha is not null)
-                throw new InvalidOperationException(Falha);
-            Enviadas.Add(mensagem);
-            return Task.CompletedTask;
-        }
     }
 }

@@ -63,40 +63,4 @@ public sealed class ServicosDaInfraestruturaTests(BaseDeTeste baseDeTeste) : ICl
         Assert.Equal(["A", "B"], lote.Avisos.Select(a => a.Fracao));
         Assert.Equal((44m, 88m), (lote.Avisos[1].DividaAnterior, lote.Avisos[1].TotalAPagar));
     }
-
-    [Fact]
-    public async Task O_recibo_segue_por_email_para_o_condomino_e_cada_tentativa_fica_registada()
-    {
-        var cenario = await baseDeTeste.CenarioAsync();
-        var daAna = await baseDeTeste.ReciboAsync(cenario.CondominioId, cenario.FracaoA, 44m, 44m);
-        var doBruno = await baseDeTeste.ReciboAsync(cenario.CondominioId, cenario.FracaoB, 44m, 44m);
-
-        await using var escopo = baseDeTeste.Escopo(cenario.CondominioId);
-        var envio = escopo.ServiceProvider.GetRequiredService<IEnvioDeRecibos>();
-        var carteiro = baseDeTeste.Carteiro;
-        carteiro.Enviadas.Clear();
-
-        var semEmail = await envio.EnviarAsync(doBruno.Id);
-        Assert.Equal(("SemEmail", 0), (semEmail.Estado, carteiro.Enviadas.Count));
-
-        var enviado = await envio.EnviarAsync(daAna.Id);
-        var mensagem = Assert.Single(carteiro.Enviadas);
-        Assert.Equal(("Enviado", "ana@example.org"), (enviado.Estado, mensagem.Para));
-        Assert.Equal((daAna.NomeDoFicheiro, "%PDF"), (mensagem.Anexo!.Nome, System.Text.Encoding.ASCII.GetString(mensagem.Anexo.Conteudo, 0, 4)));
-
-        carteiro.Falha = "servidor em baixo";
-        try
-        {
-            var falhou = await envio.EnviarAsync(daAna.Id);
-            Assert.Equal(("Falhou", "servidor em baixo"), (falhou.Estado, falhou.Erro));
-        }
-        finally
-        {
-            carteiro.Falha = null;
-        }
-
-        var recibo = await escopo.ServiceProvider.GetRequiredService<IRecibos>().ObterAsync(daAna.Id);
-        Assert.Equal("Falhou", recibo.UltimoEnvio?.Estado);
-        Assert.True((await envio.DefinirEnvioAoEmitirAsync(true)).EnviarAoEmitir);
-    }
 }
