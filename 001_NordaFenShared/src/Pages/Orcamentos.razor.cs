@@ -385,7 +385,7 @@ if (!_orcamento.Aprovado && Sessao.EAdministrador)
     private Task AcrescentarAsync() => Executar(async () =>
     {
         var criado = await Api.AcrescentarRubricaAsync(
-            _ano, new PedidoDeRubrica(_novaRubrica.Descricao, _novaRubrica.ValorAnual));
+            _orcamento!.Ano, new PedidoDeRubrica(_novaRubrica.Descricao, _novaRubrica.ValorAnual));
         // The draft is cleared only after the API succeeds; on ErroDaApi the typed values stay so
         // the user can correct and resubmit.
         _novaRubrica.Descricao = string.Empty;
@@ -394,13 +394,13 @@ if (!_orcamento.Aprovado && Sessao.EAdministrador)
     });
 
     private Task RemoverAsync(RubricaDoOrcamentoDto rubrica)
-        => Executar(() => Api.RemoverRubricaAsync(_ano, rubrica.Id));
+        => Executar(() => Api.RemoverRubricaAsync(_orcamento!.Ano, rubrica.Id));
 
     /// <summary>
     /// Only the date part of the chosen meeting date is sent.
     /// </summary>
     private Task AprovarAsync() => Executar(() =>
-        Api.AprovarOrcamentoAsync(_ano, new PedidoDeAprovacao(DateOnly.FromDateTime(_dataDaAssembleia))));
+        Api.AprovarOrcamentoAsync(_orcamento!.Ano, new PedidoDeAprovacao(DateOnly.FromDateTime(_dataDaAssembleia))));
 
     /// <summary>
     /// Shared wrapper for the mutating actions. It clears the error, marks the page busy so the
