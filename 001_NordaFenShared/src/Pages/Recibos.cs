@@ -1020,9 +1020,14 @@ public class Recibos : ComponentBase
 
         // The email is only sent after the receipt exists, and only if email is configured and the
         // box is ticked. Otherwise _envioDoEmitido is null and no send status is shown.
-        _envioDoEmitido = _email?.Configurado == true && _enviarPorEmail
-            ? await Api.EnviarReciboPorEmailAsync(_emitido.Id)
-            : null;
+        _envioDoEmitido = null;
+        try
+        {
+            _envioDoEmitido = _email?.Configurado == true && _enviarPorEmail
+                ? await Api.EnviarReciboPorEmailAsync(_emitido.Id)
+                : null;
+        }
+        catch (ErroDaApi ex) { _erro = ex.Message; }
         // Each new receipt starts from the default sending choice, whatever was ticked for the
         // previous one.
         _enviarPorEmail = EnviarPorOmissao;
