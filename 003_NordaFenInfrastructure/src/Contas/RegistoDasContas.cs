@@ -169,10 +169,11 @@ public sealed class RegistoDasContas : IContas
     private async Task<FundoDeReservaPorTransferir> FundoDeReservaAsync(
         Condominio condominio, CancellationToken ct)
     {
-        // Cancelled payments and opening payments are left out. Only the allocations to
-        // reserve-fund charges are summed, not the whole payment.
+        // Cancelled payments, opening payments and those dated before the start are left out. Only
+        // the allocations to reserve-fund charges are summed, not the whole payment.
+        var arranque = condominio.DataDeArranque ?? DateOnly.MinValue;
         var saidasParaOFundo = await _db.Pagamentos
-                                    .Where(p => !p.Anulado && !p.DeAbertura)
+                                    .Where(p => !p.Anulado && !p.DeAbertura && p.Data >= arranque)
                                     .SelectMany(p => p.Imputacoes)
                                     .Join(_db.Encargos,
                                         i => i.EncargoId, e => e.Id,
