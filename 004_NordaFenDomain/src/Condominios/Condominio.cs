@@ -259,7 +259,7 @@ public sealed class Condominio : Entidade
         }
 
         // Os valores anteriores ocupam o intervalo antes do ano do arranque.
-        int anoDoArranque = arranque?.Year ?? int.MaxValue;
+        int anoDoArranque = arranque?.Year ?? int.MinValue;
         // Each year becomes a 1 January key. The duplicate check above keeps ToDictionary from
         // throwing.
         var pedidos = valores.ToDictionary(v => new DateOnly(v.Ano, 1, 1));
