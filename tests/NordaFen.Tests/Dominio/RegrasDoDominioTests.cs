@@ -58,4 +58,15 @@ public class RegrasDoDominioTests
         Assert.Equal(83.33m, orcamento.ValorDoMes(10));
         Assert.Equal(1000.05m, orcamento.ValoresMensais().Sum());
     }
+
+    [Fact]
+    public void Valores_anteriores_sem_arranque_nao_apagam_a_quota_em_vigor()
+    {
+        var condominio = new Condominio("Edifício Sol", "Rua A, 1");
+        condominio.AdoptarQuotaFixa(new DateOnly(2026, 1, 1), 40m, 4m);
+
+        condominio.DefinirValoresAnteriores([]);
+
+        Assert.Equal(40m, Assert.Single(condominio.ValoresDeQuota).Quota);
+    }
 }
