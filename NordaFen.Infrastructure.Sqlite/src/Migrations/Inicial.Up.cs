@@ -805,7 +805,7 @@ namespace NordaFen.Infrastructure.Sqlite.Migrations
                 });
 
             // The allocations table takes its key and foreign keys from ImputacoesConstraints
-            // (Inicial.4.cs), whose column names are those of ImputacaoColunas.
+            // (Inicial.Imputacoes.cs), whose column names are those of ImputacaoColunas.
             migrationBuilder.CreateTable(
                 name: "imputacoes",
                 columns: table => new ImputacaoColunas
