@@ -61,13 +61,13 @@ public sealed class Deliberacao : Entidade
     {
         TipoDeMaioria.Simples => AFavor > Contra && AFavor > 0m,
         TipoDeMaioria.DoisTercos => AFavor >= DoisTercosDoTotal,
-        TipoDeMaioria.Unanimidade => AFavor == 1000m,
+        TipoDeMaioria.Unanimidade => AFavor == Permilagem.TotalDoCondominio,
         _ => false
     };
 
     /// <summary>⅔ do total, arredondado a duas casas decimais.</summary>
     public static decimal DoisTercosDoTotal =>
-        decimal.Round(1000m * 2m / 3m, 2,
+        decimal.Round(Permilagem.TotalDoCondominio * 2m / 3m, 2,
             MidpointRounding.ToEven);
 
     // ---------------------------------------------------------------------- comportamento

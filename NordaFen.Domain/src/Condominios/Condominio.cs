@@ -66,7 +66,7 @@ public sealed class Condominio : Entidade
         : new Permilagem(_fracoes.Sum(f => f.Permilagem.Valor));
 
     /// <summary>As permilagens estão fechadas quando há fracções e somam exactamente 1000 ‰.</summary>
-    public bool PermilagensFechadas => _fracoes.Count > 0 && _fracoes.Sum(f => f.Permilagem.Valor) == 1000m;
+    public bool PermilagensFechadas => _fracoes.Count > 0 && _fracoes.Sum(f => f.Permilagem.Valor) == Permilagem.TotalDoCondominio;
 
     public void AlterarIdentificacao(string nome, string morada)
     {
@@ -267,17 +267,17 @@ public sealed class Condominio : Entidade
         _valoresDeQuota.RemoveAll(v => v.Desde.Year < anoDoArranque && !pedidos.ContainsKey(v.Desde));
 
         // Os pedidos corrigem o valor que já exista na mesma data ou criam um novo.
-        List<ValorDeQuota> cards = [];
+        List<ValorDeQuota> definidos = [];
         // Requests are handled in date order, so the returned list runs from oldest to newest.
         foreach (var (desde, (ano, quota, fundo)) in pedidos.OrderBy(p => p.Key))
         {
             ValorDeQuota? existente = _valoresDeQuota.SingleOrDefault(v => v.Desde == desde);
             // Values from before the start are stored without the legal reserve minimum, both when
             // corrected and when created.
-            if (existente is not null) { existente.Corrigir(quota, fundo, exigirMinimoLegal: false); cards.Add(existente); }
-            else { ValorDeQuota novo = new(Id, desde, quota, fundo, exigirMinimoLegal: false); _valoresDeQuota.Add(novo); cards.Add(novo); }
+            if (existente is not null) { existente.Corrigir(quota, fundo, exigirMinimoLegal: false); definidos.Add(existente); }
+            else { ValorDeQuota novo = new(Id, desde, quota, fundo, exigirMinimoLegal: false); _valoresDeQuota.Add(novo); definidos.Add(novo); }
         }
-        return cards;
+        return definidos;
     }
 
     public void AdoptarRateioPorPermilagem(decimal percentagemFundoReserva)
@@ -377,9 +377,9 @@ public sealed class Condominio : Entidade
 
         // The total may reach exactly 1000 but not go past it. For example, 990 already assigned
         // plus 15 gives 1005, which is refused.
-        if (total > 1000m)
+        if (total > Permilagem.TotalDoCondominio)
             throw new InvalidOperationException(
-                $"As permilagens passariam a somar {total:0.####}, acima dos {1000m}.");
+                $"As permilagens passariam a somar {total:0.####}, acima dos {Permilagem.TotalDoCondominio}.");
     }
 
     private static string NaoVazio(string valor, string campo)

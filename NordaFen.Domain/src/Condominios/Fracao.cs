@@ -84,7 +84,7 @@ public sealed class Fracao : Entidade, IDeCondominio
         int indice = ordenadas.ToList().FindIndex(t => t.Id == titularidadeId);
         if (indice < 0) throw new InvalidOperationException($"Essa titularidade não é da fracção {Designacao}.");
 
-        Titularidade eleEla = ordenadas[indice];
+        Titularidade aCorrigir = ordenadas[indice];
         Titularidade? anterior = indice > 0 ? ordenadas[indice - 1] : null;
         Titularidade? seguinte = indice < ordenadas.Count - 1 ? ordenadas[indice + 1] : null;
         // The new date must stay strictly between the neighbours' entry dates. This keeps the
@@ -98,10 +98,10 @@ public sealed class Fracao : Entidade, IDeCondominio
                 $"O titular seguinte da fracção {Designacao} entrou a {seguinte.Desde:dd/MM/yyyy}; " +
                 "a data corrigida tem de ser anterior.");
 
-        eleEla.CorrigirEntrada(desde);
+        aCorrigir.CorrigirEntrada(desde);
         // Only the previous period is moved. The corrected record's own end date stays as it was.
         anterior?.Terminar(desde.AddDays(-1));
-        return eleEla;
+        return aCorrigir;
     }
 
     /// <summary>Desfaz a ÚLTIMA mudança de titular: apaga-a e reabre a titularidade anterior.

@@ -110,7 +110,7 @@ public sealed class Documento : Entidade, IDeCondominio
         // condominium as its type.
         return new Documento(
             tipo.CondominioId, tipo, titulo, data, visivelAosCondominos,
-            NomeLimpo(nomeDoFicheiro, conteudoReconhecido.Extensao), conteudoReconhecido.Conteudo,
+            NomeLimpo(nomeDoFicheiro, conteudoReconhecido.Extensao), conteudoReconhecido.TipoDeConteudo,
             conteudo.Length, agora);
     }
 
@@ -148,7 +148,7 @@ public sealed class Documento : Entidade, IDeCondominio
     /// Os ficheiros que o documento aceita: PDF, ou uma imagem (JPEG ou PNG), pelo que
     /// traz escrito dentro. Um ficheiro que não parece nada disto não passa.
     /// </summary>
-    private static (string Conteudo, string Extensao)? Reconhecer(byte[] conteudo)
+    private static (string TipoDeConteudo, string Extensao)? Reconhecer(byte[] conteudo)
     {
         // Each check tests the length first, so a short file is rejected instead of being indexed
         // past its end.
@@ -183,8 +183,8 @@ public sealed class Documento : Entidade, IDeCondominio
 
         // Only the last extension is dropped: "a.tar.pdf" keeps the root "a.tar" and then gets the
         // recognised extension.
-        var semExtensao = semCaminho.LastIndexOf('.');
-        var raiz = semExtensao < 0 ? semCaminho : semCaminho[..semExtensao];
+        var ultimoPonto = semCaminho.LastIndexOf('.');
+        var raiz = ultimoPonto < 0 ? semCaminho : semCaminho[..ultimoPonto];
 
         var raizLimpa = new string(raiz.Select(c =>
                 CaracteresProibidos.Contains(c) || char.IsControl(c) ? '_' : c)
