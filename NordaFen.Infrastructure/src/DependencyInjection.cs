@@ -103,8 +103,8 @@ public static class DependencyInjection
             opcoesDeCorreio.Servidor = servidor;
         // Mail to owners stays off unless the value parses as true. A missing, empty or misspelt
         // value all give false.
-        opcoesDeCorreio.EnviarAosCondominos = bool.TryParse(correio["EnviarAosCondominos"], out var chave)
-            && chave;
+        opcoesDeCorreio.EnviarAosCondominos = bool.TryParse(correio["EnviarAosCondominos"], out var enviar)
+            && enviar;
         // A missing or non-numeric port keeps the default.
         if (int.TryParse(correio["Porta"], out var porta))
             opcoesDeCorreio.Porta = porta;

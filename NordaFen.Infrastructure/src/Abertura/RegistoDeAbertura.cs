@@ -124,19 +124,19 @@ public sealed class RegistoDeAbertura : IAbertura
                 ?? throw new PedidoInvalido($"Não há quota fixa em vigor em {mes}.");
 
             // A component of zero creates no charge, such as a condominium with no reserve fund.
-            foreach (var (tipo, em) in new (TipoDeEncargo Tipo, decimal Valor)[]
+            foreach (var (tipo, montante) in new (TipoDeEncargo Tipo, decimal Valor)[]
             {
                 (TipoDeEncargo.QuotaOrdinaria, valor.Quota),
                 (TipoDeEncargo.FundoDeReserva, valor.FundoDeReserva),
             }.Where(t => t.Valor > 0m))
             {
-                var mesPorCobrar = new MesPorCobrar(tipo, mes, em);
+                var mesPorCobrar = new MesPorCobrar(tipo, mes, montante);
                 // SingleOrDefault throws if the fraction has two non-annulled charges of the same
                 // type and month; each type and month is expected to appear once per fraction.
                 var jaExiste = jaLancados.SingleOrDefault(e => e.Tipo == tipo && e.Periodo == mes);
                 if (jaExiste is null)
                 {
-                    novos.Add((null, mesPorCobrar, em));
+                    novos.Add((null, mesPorCobrar, montante));
                     continue;
                 }
 
@@ -238,7 +238,7 @@ public sealed class RegistoDeAbertura : IAbertura
                 throw new PedidoInvalido($"São mais de {MaximoDeMeses} meses de uma vez. Confirme os anos.");
         }
 
-        var tipos = new List<(TipoDeEncargo Tipo, string Quando, decimal Valor)>();
+        var tipos = new List<(TipoDeEncargo Tipo, string Descricao, decimal Valor)>();
         if (pedido.Quota > 0m) tipos.Add((TipoDeEncargo.QuotaOrdinaria, "Quota", pedido.Quota));
         if (pedido.FundoDeReserva > 0m) tipos.Add((TipoDeEncargo.FundoDeReserva, "Fundo de reserva", pedido.FundoDeReserva));
 
@@ -254,17 +254,17 @@ public sealed class RegistoDeAbertura : IAbertura
 
         // Ordering makes the error name the earliest clashing charge, so the same request always
         // reports the same month.
-        var ja = jaExistentes.OrderBy(e => e.Ano).ThenBy(e => e.Mes).ThenBy(e => e.Tipo).FirstOrDefault(e =>
+        var repetido = jaExistentes.OrderBy(e => e.Ano).ThenBy(e => e.Mes).ThenBy(e => e.Tipo).FirstOrDefault(e =>
             tipos.Any(t => t.Item1 == e.Tipo) && meses.Any(m => m.Ano == e.Ano && m.Mes == e.Mes));
-        if (ja is not null)
-            throw new PedidoInvalido($"A fracção {fracao.Designacao} já tem '{ja.Descricao}' registado.");
+        if (repetido is not null)
+            throw new PedidoInvalido($"A fracção {fracao.Designacao} já tem '{repetido.Descricao}' registado.");
 
         // The month is taken from the charge's period, and the arrival date is what each one
         // carries; the month text goes into the description, such as "Quota 2023-05" as formatted
         // by PeriodoMensal.
         var criados = Traducao.Traduzir(() => meses
             .SelectMany(mes => tipos.Select(t => Encargo.DeAberturaPara(
-                fracao, t.Tipo, $"{t.Quando} {mes}", t.Valor, mes, arranque)))
+                fracao, t.Tipo, $"{t.Descricao} {mes}", t.Valor, mes, arranque)))
             .ToList());
 
         _db.Encargos.AddRange(criados);

@@ -176,14 +176,14 @@ public sealed class Assembleias : IAssembleias, IConsultaDeActas
         }
     }
 
-    private static T Interpretar<T>(string valor, string o_que) where T : struct, Enum
+    private static T Interpretar<T>(string valor, string oQue) where T : struct, Enum
     {
         // Matching ignores case, so "primeira" and "Primeira" give the same value. On failure the
         // message lists every accepted name.
         if (!Enum.TryParse<T>(valor, ignoreCase: true, out var interpretado))
         {
             throw new PedidoInvalido(
-                $"'{valor}' não é um {o_que} conhecido. Esperado um de {string.Join(", ", Enum.GetNames<T>())}.");
+                $"'{valor}' não é um {oQue} conhecido. Esperado um de {string.Join(", ", Enum.GetNames<T>())}.");
         }
 
         return interpretado;

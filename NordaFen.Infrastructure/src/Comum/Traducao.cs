@@ -25,16 +25,16 @@ internal static class Traducao
         {
             return accao();
         }
-        catch (ArgumentException pedido)
+        catch (ArgumentException argumentoInvalido)
         {
             // Keeps only the text before " (Parameter", e.g. "Valor negativo. (Parameter 'x')"
             // becomes "Valor negativo."; a message without that suffix passes through whole.
-            throw new PedidoInvalido(pedido.Message.Split(" (Parameter", StringSplitOptions.None)[0]);
+            throw new PedidoInvalido(argumentoInvalido.Message.Split(" (Parameter", StringSplitOptions.None)[0]);
         }
-        catch (InvalidOperationException cruzamento)
+        catch (InvalidOperationException operacaoInvalida)
         {
             // Exceptions of any other type are not caught and propagate unchanged.
-            throw new PedidoInvalido(cruzamento.Message);
+            throw new PedidoInvalido(operacaoInvalida.Message);
         }
     }
 }

@@ -175,10 +175,10 @@ public sealed class Condominos : ICondominos
 
         return condominos.Select(c =>
         {
-            // as_ holds every holding of the owner. os keeps only those still open (Ate null),
-            // sorted by designation with ordinal comparison.
-            var as_ = titularidades.Where(t => t.CondominoId == c.Id).ToList();
-            var os = as_
+            // titularidadesDoCondomino holds every holding of the owner. titularidadesEmCurso keeps
+            // only those still open (Ate null), sorted by designation with ordinal comparison.
+            var titularidadesDoCondomino = titularidades.Where(t => t.CondominoId == c.Id).ToList();
+            var titularidadesEmCurso = titularidadesDoCondomino
                 .Where(t => t.Ate is null)
                 .OrderBy(t => t.Designacao, StringComparer.Ordinal)
                 .Select(t => new TitularidadeDoCondomino(t.Id, t.FracaoId, t.Designacao, t.Desde))
@@ -186,10 +186,10 @@ public sealed class Condominos : ICondominos
             return new CondominoRegistado(
                 c.Id, c.Nome, c.Contacto, c.Email,
                 c.Nif?.Valor, c.Iban?.Valor,
-                os.Count > 0,
-                os.Select(t => t.Fracao).ToList(),
-                as_.Count > 0,
-                os,
+                titularidadesEmCurso.Count > 0,
+                titularidadesEmCurso.Select(t => t.Fracao).ToList(),
+                titularidadesDoCondomino.Count > 0,
+                titularidadesEmCurso,
                 noPortal.GetValueOrDefault(c.Id));
         }).ToList();
     }

@@ -36,15 +36,15 @@ public sealed class RegistoDasContas : IContas
         // lê os movimentos de uma vez, para não fazer uma viagem por conta
         var movimentos = await MovimentosAsync(condominio, ct);
 
-        var umaConta = condominio.Contas
+        var saldos = condominio.Contas
             .OrderBy(c => Ordem(c.Tipo))               // pela ordem da interface, não pela dos enumerados
             .Select(c =>
             {
                 // Filtered in memory from the single list, so an account with no movements sums to
                 // 0.
-                var da = movimentos.Where(m => m.Conta == c.Tipo).ToList();
-                var entradas = da.Sum(m => m.Entrada);
-                var saidas = da.Sum(m => m.Saida);
+                var movimentosDaConta = movimentos.Where(m => m.Conta == c.Tipo).ToList();
+                var entradas = movimentosDaConta.Sum(m => m.Entrada);
+                var saidas = movimentosDaConta.Sum(m => m.Saida);
 
                 // Opening balance 500, entries 200 and exits 50 give 650.
                 return new SaldoDaConta(
@@ -59,7 +59,7 @@ public sealed class RegistoDasContas : IContas
 
         return new ResumoDasContas(
             condominio.DataDeArranque,
-            umaConta,
+            saldos,
             FundoDeReserva: await FundoDeReservaAsync(condominio, ct));
     }
 
@@ -80,25 +80,25 @@ public sealed class RegistoDasContas : IContas
             .ToList();
 
         // O saldo de partida: o inicial da conta mais tudo o que entrou ou saiu antes do início do período.
-        var umaQueJa = condominio.Conta(tipo).SaldoInicial
+        var saldo = condominio.Conta(tipo).SaldoInicial
                        + movimentos.Where(m => m.Data < de).Sum(m => m.Entrada - m.Saida);
 
-        // Kept apart because umaQueJa keeps running through the period's movements and ends up as
+        // Kept apart because saldo keeps running through the period's movements and ends up as
         // the final balance.
-        var saldoInicial = umaQueJa;
+        var saldoInicial = saldo;
         var movimentosDoExtracto = new List<MovimentoDaConta>();
         foreach (var mov in movimentos.Where(m => m.Data >= de && m.Data <= ate))
         {
             // Running balance after each movement, in the date and Ordem order from
             // MovimentosAsync. Starting at 100, an entry of 50 and then an exit of 30 give 150 and
             // 120.
-            umaQueJa += mov.Entrada - mov.Saida;
+            saldo += mov.Entrada - mov.Saida;
             movimentosDoExtracto.Add(new MovimentoDaConta(mov.Data, mov.Tipo, mov.Descricao,
-                mov.Entrada, mov.Saida, Saldo: umaQueJa, mov.TransferenciaId));
+                mov.Entrada, mov.Saida, Saldo: saldo, mov.TransferenciaId));
         }
 
         return new ExtratoDaConta(NomeNaApi(tipo), condominio.Conta(tipo).Designacao,
-            de, ate, saldoInicial, movimentosDoExtracto, SaldoFinal: umaQueJa);
+            de, ate, saldoInicial, movimentosDoExtracto, SaldoFinal: saldo);
     }
 
     /// <inheritdoc />
@@ -136,12 +136,12 @@ public sealed class RegistoDasContas : IContas
         // Called only to fail early when no condominium is chosen or it no longer exists.
         await CondominioAsync(ct);
 
-        var umaTransferencia = await _db.TransferenciasEntreContas
+        var transferencia = await _db.TransferenciasEntreContas
                              .SingleOrDefaultAsync(t => t.Id == transferenciaId, ct)
                          ?? throw new PedidoInvalido("A transferência não existe neste condomínio.");
 
         // não se apaga: fica anulada e deixa de contar nos saldos
-        Traducao.Traduzir(umaTransferencia.Anular);
+        Traducao.Traduzir(transferencia.Anular);
         await _db.SaveChangesAsync(ct);
         return await ResumoAsync(ct); // devolve os saldos já sem a transferência
     }
@@ -154,10 +154,10 @@ public sealed class RegistoDasContas : IContas
         await CondominioAsync(ct);
         // Loaded again with tracking, because CondominioAsync uses AsNoTracking and changes made
         // to its result would not be saved.
-        var umCondominio = await _db.Condominios.Include(c => c.Contas)
+        var condominio = await _db.Condominios.Include(c => c.Contas)
                                .SingleAsync(c => c.Id == _condominioAtual.Id, ct);
 
-        Traducao.Traduzir(() => umCondominio.DefinirFundoDeReservaNaDoNoArranque(pedido.Valor));
+        Traducao.Traduzir(() => condominio.DefinirFundoDeReservaNaDoNoArranque(pedido.Valor));
         await _db.SaveChangesAsync(ct);
         return await ResumoAsync(ct);
     }
@@ -172,7 +172,7 @@ public sealed class RegistoDasContas : IContas
         // Cancelled payments, opening payments and those dated before the start are left out. Only
         // the allocations to reserve-fund charges are summed, not the whole payment.
         var arranque = condominio.DataDeArranque ?? DateOnly.MinValue;
-        var saidasParaOFundo = await _db.Pagamentos
+        var imputadoAoFundo = await _db.Pagamentos
                                     .Where(p => !p.Anulado && !p.DeAbertura && p.Data >= arranque)
                                     .SelectMany(p => p.Imputacoes)
                                     .Join(_db.Encargos,
@@ -181,23 +181,23 @@ public sealed class RegistoDasContas : IContas
                                     .Where(x => x.Tipo == TipoDeEncargo.FundoDeReserva)
                                     .Select(x => x.Valor)
                                     .ToListAsync(ct);
-        var depositos = saidasParaOFundo.Sum();
+        var recebido = imputadoAoFundo.Sum();
 
-        var entradas = await _db.TransferenciasEntreContas
+        var transferenciasDoFundo = await _db.TransferenciasEntreContas
                            .AsNoTracking()
                            .Where(t => !t.Anulada && (t.Para == TipoDeConta.FundoComumDeReserva
                                || t.De == TipoDeConta.FundoComumDeReserva))
                            .ToListAsync(ct);
         // Net amount into the fund account: a transfer into it adds, a transfer out of it
         // subtracts. With 300 in and 100 out the net is 200.
-        var levantamentos = entradas.Sum(t => t.Para == TipoDeConta.FundoComumDeReserva
+        var transferido = transferenciasDoFundo.Sum(t => t.Para == TipoDeConta.FundoComumDeReserva
             ? t.Valor
             : -t.Valor); // as anuladas já ficaram de fora
 
         var partida = condominio.FundoDeReservaNaDoNoArranque;
         // Starting at 1000, with 250 collected and 200 already moved in, 1050 is still to move.
-        return new FundoDeReservaPorTransferir(partida, depositos, levantamentos,
-            PorTransferir: partida + depositos - levantamentos);
+        return new FundoDeReservaPorTransferir(partida, recebido, transferido,
+            PorTransferir: partida + recebido - transferido);
     }
 
     /// <summary>
@@ -259,12 +259,11 @@ public sealed class RegistoDasContas : IContas
         foreach (var r in despesas)
         {
             var d = r.d;
-            var nomedoFornecedor = r.Nome;
             var documento = d.Documento is null ? "" : $" ({d.Documento})";
             // An expense with no payment account counts against DepositosAOrdem.
             movimentos.Add(new Movimento(d.DataDePagamento!.Value, 2,
                 d.ContaDePagamento ?? TipoDeConta.DepositosAOrdem,
-                        "Despesa", $"{nomedoFornecedor} — {d.Descricao}{documento}",
+                        "Despesa", $"{r.Nome} — {d.Descricao}{documento}",
                 0m, d.Valor, null));
         }
 

@@ -104,7 +104,7 @@ public sealed class ConvitesAoPortal : IConvitesAoPortal
         // sending throws, SaveChangesAsync below is never reached. A login that CreateAsync
         // already wrote stays in place and is found by email on the next try.
         var (para, ensaio) = await EnviarAsync(condomino.Nome, email, "Acesso ao portal do condomínio",
-            "convite", (condominio, a) => Corpo(condomino.Nome, condominio, email, link, agora.Add(ValidadeDoConvite), a), ct);
+            "convite", (condominio, emEnsaio) => Corpo(condomino.Nome, condominio, email, link, agora.Add(ValidadeDoConvite), emEnsaio), ct);
 
         // Gravado só depois de o email seguir: se o envio falhar, nem o acesso
         // nem o convite ficam gravados.
@@ -160,8 +160,8 @@ public sealed class ConvitesAoPortal : IConvitesAoPortal
 
         var (para, ensaio) = await EnviarAsync(condomino.Nome, email,
             "Nova palavra-passe do portal do condomínio", "pedido de nova palavra-passe",
-            (condominio, a) => CorpoDaReposicao(condomino.Nome, condominio, email, link,
-                agora.Add(ValidadeDoConvite), a), ct);
+            (condominio, emEnsaio) => CorpoDaReposicao(condomino.Nome, condominio, email, link,
+                agora.Add(ValidadeDoConvite), emEnsaio), ct);
 
         await _db.SaveChangesAsync(ct);
 
@@ -182,18 +182,18 @@ public sealed class ConvitesAoPortal : IConvitesAoPortal
         // and the generic sign-off is used.
         var dados = await _db.DadosDosRecibos.AsNoTracking().SingleOrDefaultAsync(ct);
 
-        var ensaio = _carteiro.DestinoDeEnsaio;
+        var destinoDeEnsaio = _carteiro.DestinoDeEnsaio;
         // When a test destination is configured, every message goes there instead of to the owner.
         // The subject and body then say so.
-        var para = ensaio ?? email;
+        var para = destinoDeEnsaio ?? email;
 
         try
         {
             await _carteiro.EnviarAsync(new MensagemDeEmail(
                 para, nome,
                 condominio, dados?.Email,
-                (ensaio is null ? "" : "[ENSAIO] ") + assunto + " " + condominio,
-                corpo(condominio, ensaio is not null),
+                (destinoDeEnsaio is null ? "" : "[ENSAIO] ") + assunto + " " + condominio,
+                corpo(condominio, destinoDeEnsaio is not null),
                 NotaDosEmails.Para(_carteiro.Remetente, dados?.Email),
                 Despedida(condominio, dados?.NomeDoAdministrador),
                 null), ct);
@@ -203,7 +203,7 @@ public sealed class ConvitesAoPortal : IConvitesAoPortal
             throw new PedidoInvalido($"O email do {oQue} não seguiu: " + ex.Message);
         }
 
-        return (para, ensaio is not null);
+        return (para, destinoDeEnsaio is not null);
     }
 
     private async Task LigarAsync(Guid utilizadorId, Guid condominoId, DateTimeOffset agora, CancellationToken ct)

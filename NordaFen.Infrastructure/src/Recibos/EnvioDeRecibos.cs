@@ -73,8 +73,8 @@ public sealed class EnvioDeRecibos(
             : await db.Condominos.AsNoTracking().Where(c => c.Id == pagador).Select(c => c.Email).SingleOrDefaultAsync(ct);
         destinatario = string.IsNullOrWhiteSpace(destinatario) ? null : destinatario.Trim();
 
-        string? ensaio = carteiro.DestinoDeEnsaio;
-        string? para = ensaio ?? destinatario;
+        string? destinoDeEnsaio = carteiro.DestinoDeEnsaio;
+        string? para = destinoDeEnsaio ?? destinatario;
 
         EnvioDeRecibo envio;
         if (para is null)
@@ -86,7 +86,7 @@ public sealed class EnvioDeRecibos(
             string? erro = null;
             try
             {
-                await carteiro.EnviarAsync(await MensagemAsync(recibo, para, destinatario, ensaio is not null, ct), ct);
+                await carteiro.EnviarAsync(await MensagemAsync(recibo, para, destinatario, destinoDeEnsaio is not null, ct), ct);
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
@@ -94,7 +94,7 @@ public sealed class EnvioDeRecibos(
             }
 
             envio = new EnvioDeRecibo(condominioAtual.Id, reciboId, relogio.Agora, destinatario, para,
-                ensaio is not null, erro is null ? EstadoDoEnvio.Enviado : EstadoDoEnvio.Falhou, erro);
+                destinoDeEnsaio is not null, erro is null ? EstadoDoEnvio.Enviado : EstadoDoEnvio.Falhou, erro);
         }
 
         db.EnviosDeRecibos.Add(envio);
