@@ -121,7 +121,7 @@ public sealed class EmissorDeQuotas : IEmissorDeQuotas
         // Quotas e fundo de reserva já lançados para este mês, e não anulados, não se lançam
         // outra vez.
         var jaCobrados = await _db.Encargos.AsNoTracking()
-            .Where(e => !e.Anulado && e.Ano == periodo.Ano && e.Mes == (int?)periodo.Mes
+            .Where(e => !e.Anulado && e.Ano == periodo.Ano && e.Mes == periodo.Mes
                 && (e.Tipo == TipoDeEncargo.QuotaOrdinaria || e.Tipo == TipoDeEncargo.FundoDeReserva))
             .Select(e => new { e.FracaoId, e.Tipo })
             .ToListAsync(ct);

@@ -101,10 +101,8 @@ public sealed class Fornecedores : IFornecedores
         CondominioOuLevanta();
 
         // SingleOrDefault throws if two rows share the id, rather than picking one.
-        var fornecedor = await _db.Fornecedores
-            .SingleOrDefaultAsync(f => f.Id == fornecedorId, ct);
-
-        return fornecedor
+        return await _db.Fornecedores
+            .SingleOrDefaultAsync(f => f.Id == fornecedorId, ct)
             ?? throw new PedidoInvalido("O fornecedor não existe neste condomínio.");
     }
 

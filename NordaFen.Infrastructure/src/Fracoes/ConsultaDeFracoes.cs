@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using NordaFen.Application.Fracoes;
 using NordaFen.Application.Comum;
 using NordaFen.Contracts.Fracoes;
+using NordaFen.Domain.Comum;
 using NordaFen.Domain.Condominios;
 using NordaFen.Infrastructure.Data;
 
@@ -53,7 +54,7 @@ public sealed class ConsultaDeFracoes : IConsultaDeFracoes
         var soma = resumo.Sum(f => f.Permilagem);
 
         // The shares are complete only when they sum to exactly 1000, e.g. 250 + 250 + 500.
-        return new ListaDeFracoes(condominio.Id, condominio.Nome, soma, soma == 1000m, resumo);
+        return new ListaDeFracoes(condominio.Id, condominio.Nome, soma, soma == Permilagem.TotalDoCondominio, resumo);
     }
 
     internal static FracaoResumo Resumir(Fracao f, Guid? titularId = null, string? titular = null) => new(

@@ -15,8 +15,8 @@ public sealed class DadosDosRecibosConfiguration : IEntityTypeConfiguration<Dado
         builder.HasKey(d => d.CondominioId);
 
         builder.Property(d => d.Email).HasMaxLength(200);
-        builder.Property(d => d.MensagemDePagamento).HasMaxLength(1000);
-        builder.Property(d => d.MensagemAoCondomino).HasMaxLength(1000);
+        builder.Property(d => d.MensagemDePagamento).HasMaxLength(DadosDosRecibos.TamanhoMaximoDaMensagem);
+        builder.Property(d => d.MensagemAoCondomino).HasMaxLength(DadosDosRecibos.TamanhoMaximoDaMensagem);
         builder.Property(d => d.NomeDoAdministrador).HasMaxLength(200);
         builder.Property(d => d.Assinatura);
         // The signature is kept as raw content, with a short type label of at most 20 characters

@@ -12,10 +12,10 @@ public sealed class DocumentoConfiguration : IEntityTypeConfiguration<Documento>
         builder.ToTable("documentos");
         builder.HasKey(d => d.Id);
 
-        builder.Property(d => d.Titulo).HasMaxLength(200).IsRequired();
+        builder.Property(d => d.Titulo).HasMaxLength(Documento.TamanhoDoTitulo).IsRequired();
         builder.Property(d => d.Data).IsRequired();
         builder.Property(d => d.VisivelAosCondominos).IsRequired();
-        builder.Property(d => d.NomeDoFicheiro).HasMaxLength(255).IsRequired();
+        builder.Property(d => d.NomeDoFicheiro).HasMaxLength(Documento.TamanhoDoNomeDoFicheiro).IsRequired();
         builder.Property(d => d.TipoDeConteudo).HasMaxLength(50).IsRequired();
         builder.Property(d => d.Tamanho).IsRequired();
         builder.Property(d => d.CarregadoEm).IsRequired();

@@ -12,7 +12,7 @@ public sealed class TipoDeDocumentoConfiguration : IEntityTypeConfiguration<Tipo
         builder.ToTable("tipos_de_documento");
         builder.HasKey(t => t.Id);
 
-        builder.Property(t => t.Nome).HasMaxLength(80).IsRequired();
+        builder.Property(t => t.Nome).HasMaxLength(TipoDeDocumento.TamanhoDoNome).IsRequired();
 
         // Type names are unique within a condominium, while different condominiums may reuse the
         // same name.
