@@ -5,8 +5,8 @@ using NordaFen.Domain.Condominos;
 namespace NordaFen.Infrastructure.Autenticacao;
 
 /// <summary>
-/// Um utilizador tem acesso a um condomínio com um papel (ADR 4). O campo <see cref="CondominoId"/>
-/// liga-o a uma ficha de condómino de <i>outro</i> agregado (ADR 9), daí o Guid simples.
+/// Um utilizador tem acesso a um condomínio com um papel. O campo <see cref="CondominoId"/>
+/// liga-o a uma ficha de condómino de <i>outro</i> agregado, daí o Guid simples.
 /// </summary>
 public sealed class AcessoACondominio
 {
@@ -18,13 +18,13 @@ public sealed class AcessoACondominio
 
     public PapelNoCondominio Papel { get; set; }
 
-    /// <summary>Só os condóminos comuns têm ficha (ADR 4 §8, C8 do ADR 15).</summary>
+    /// <summary>Só os condóminos comuns têm ficha.</summary>
     public Guid? CondominoId { get; set; }
     /// <summary>
     /// Navigation paired with CondominoId; it stays null for roles that have no owner record.
     /// </summary>
     public Condomino? Condomino { get; set; }
 
-    /// <summary>Quando o utilizador foi convidado para este acesso (ADR 19 §5); <c>null</c> sem convite.</summary>
+    /// <summary>Quando o utilizador foi convidado para este acesso; <c>null</c> sem convite.</summary>
     public DateTimeOffset? ConvidadoEm { get; set; }
 }

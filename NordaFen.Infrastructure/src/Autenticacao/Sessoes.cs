@@ -12,7 +12,7 @@ using NordaFen.Infrastructure.Data;
 namespace NordaFen.Infrastructure.Autenticacao;
 
 /// <summary>
-/// As sessões são <i>guardadas</i> (ADR 17): cada renovação revoga o token usado e abre outro na
+/// As sessões são <i>guardadas</i>: cada renovação revoga o token usado e abre outro na
 /// mesma cadeia (<see cref="TokenDeRenovacao.SubstituidoPor"/>); um token já substituído que
 /// volte a aparecer revoga todas as sessões do utilizador.
 /// </summary>
@@ -81,12 +81,12 @@ public sealed class Sessoes : ISessoes
                     && a.CondominioId == condominioId, ct);
             if (acesso is null)
             {
-                // O acesso deixou de existir desde que o token foi emitido (ADR 14 §4.1).
+                // O acesso deixou de existir desde que o token foi emitido.
                 actual.Revogar(_relogio.Agora);
                 await _db.SaveChangesAsync(ct);
                 return null;
             }
-            // O papel actual é o da ligação, não o da emissão (ADR 17 §3.2).
+            // O papel actual é o da ligação, não o da emissão.
             papel = acesso.Papel.ToString();
         }
 
@@ -109,7 +109,7 @@ public sealed class Sessoes : ISessoes
             return;
         }
         // Sai a SESSÃO do token dado, não as do utilizador: convém que um cliente fechado num
-        // separador não derrube a app aberta noutro (ADR 17 §6).
+        // separador não derrube a app aberta noutro.
         actual.Revogar(_relogio.Agora);
         await _db.SaveChangesAsync(ct);
     }
@@ -133,13 +133,13 @@ public sealed class Sessoes : ISessoes
         // old one.
         var (novo, valor) = TokenDeRenovacao.Criar(actual.UtilizadorId, _relogio.Agora, _validade, condominioId, papel);
         _db.TokensDeRenovacao.Add(novo);
-        // O token actual fica revogado e aponta para o seguinte da cadeia (ADR 17 §3.2).
+        // O token actual fica revogado e aponta para o seguinte da cadeia.
         actual.Revogar(_relogio.Agora, novo.Id);
         return (novo, valor);
     }
 
     /// <summary>
-    /// O token de renovação em uso — com as duas precauções do ADR 17 §3.3: token substituído
+    /// O token de renovação em uso — com duas precauções: token substituído
     /// reapresentado ⇒ todas as sessões do utilizador revogadas (anomalia: resposta perdida ou
     /// token roubado); token caducado, revogado ou desconhecido ⇒ <c>null</c>.
     /// </summary>
@@ -178,7 +178,7 @@ public sealed class Sessoes : ISessoes
     private async Task RevogarTudoAsync(Guid utilizadorId, CancellationToken ct)
     {
         var agora = _relogio.Agora;
-        // Só os ainda por revogar: os já revogados mantêm a sua data (ADR 17 §3.3).
+        // Só os ainda por revogar: os já revogados mantêm a sua data.
         foreach (var registo in await _db.TokensDeRenovacao
             .Where(t => t.UtilizadorId == utilizadorId && t.Revogado == null)
             .ToListAsync(ct))

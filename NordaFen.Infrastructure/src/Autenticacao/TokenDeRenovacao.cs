@@ -5,7 +5,7 @@ using System.Text;
 namespace NordaFen.Infrastructure.Autenticacao;
 
 /// <summary>
-/// Uma linha por sessão (ADR 17 §3.1). Só o <i>resumo</i> do token é guardado — uma base de dados
+/// Uma linha por sessão. Só o <i>resumo</i> do token é guardado — uma base de dados
 /// furtada não permite personificar — e cada renovação o substitui. O condomínio e o papel da
 /// sessão ficam também aqui, para a renovação retomar o mesmo contexto.
 /// </summary>
@@ -25,7 +25,7 @@ public sealed class TokenDeRenovacao
 
     /// <summary>
     /// O condomínio activo na sessão e o papel com que o token foi emitido; <c>null</c> enquanto
-    /// não se escolheu condomínio (ADR 17 §5).
+    /// não se escolheu condomínio.
     /// </summary>
     public Guid? CondominioId { get; private set; }
     public string? Papel { get; private set; }
@@ -33,7 +33,7 @@ public sealed class TokenDeRenovacao
     public DateTimeOffset Criado { get; private set; }
     public DateTimeOffset Expira { get; private set; }
 
-    /// <summary>Preenchido na substituição (logout, token usado ou varrida) — ADR 17 §3.1.</summary>
+    /// <summary>Preenchido na substituição (logout, token usado ou varrida).</summary>
     public DateTimeOffset? Revogado { get; private set; }
 
     /// <summary>O token seguinte desta cadeia; <c>null</c> no logout.</summary>
@@ -42,7 +42,7 @@ public sealed class TokenDeRenovacao
     /// <summary>Válido para renovar: não revogado e dentro da validade.</summary>
     public bool Activo(DateTimeOffset agora) => Revogado is null && Expira > agora;
 
-    /// <summary>Cria o registo com um token novo em 32 bytes 'random' (ADR 17 §3.1).</summary>
+    /// <summary>Cria o registo com um token novo em 32 bytes 'random'.</summary>
     public static (TokenDeRenovacao Registo, string Valor) Criar(Guid utilizadorId, DateTimeOffset agora,
         TimeSpan validade, Guid? condominioId = null, string? papel = null)
     {
@@ -69,7 +69,7 @@ public sealed class TokenDeRenovacao
         SubstituidoPor ??= substituidoPor;
     }
 
-    /// <summary>Resumo SHA-256 do token, em 'hex' minúsculo (ADR 17 §3.1).</summary>
+    /// <summary>Resumo SHA-256 do token, em 'hex' minúsculo.</summary>
     public static string ResumoDe(string valor) => Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(valor)));
 
     /// <summary>

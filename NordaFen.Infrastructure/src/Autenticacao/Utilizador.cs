@@ -6,8 +6,8 @@ using Microsoft.AspNetCore.Identity;
 namespace NordaFen.Infrastructure.Autenticacao;
 
 /// <summary>
-/// Um utilizador pode ter vários acessos (um a vários condomínios — ADR 14: "vários acessos desde
-/// o arranque"). O <c>CondominioId</c> da reivindicação é o condomínio ACTIVO na sessão;
+/// Um utilizador pode ter vários acessos (um a vários condomínios, desde
+/// o arranque). O <c>CondominioId</c> da reivindicação é o condomínio ACTIVO na sessão;
 /// trocar de condomínio reemite o token.
 /// </summary>
 public sealed class Utilizador : IdentityUser<Guid>
@@ -18,7 +18,7 @@ public sealed class Utilizador : IdentityUser<Guid>
     public string Nome { get; set; } = string.Empty;
 
     /// <summary>
-    /// O link de convite (ADR 19 §5): o MESMO padrão do token de renovação — 32 bytes 'random', em
+    /// O link de convite: o MESMO padrão do token de renovação — 32 bytes 'random', em
     /// 'base64url' no link do email, e aqui só um RESUMO SHA-256 (<see cref="TokenDeRenovacao.ResumoDe"/>),
     /// para a base de dados furtada não convidar ninguém. <c>null</c> depois de usado.
     /// </summary>
@@ -45,7 +45,7 @@ public sealed class Utilizador : IdentityUser<Guid>
         return link;
     }
 
-    /// <summary>Gastar o convite — o link não se reutiliza (ADR 19 §5).</summary>
+    /// <summary>Gastar o convite — o link não se reutiliza.</summary>
     public void GastarConvite()
     {
         // Clearing both fields makes the same link fail on a second use.

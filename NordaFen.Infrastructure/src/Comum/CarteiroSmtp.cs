@@ -41,13 +41,13 @@ public sealed class OpcoesDeEmail
 
     /// <summary>
     /// Se <c>true</c> entrega ao condómino pelo seu endereço e ignora o destino de ensaio
-    /// (o estado de maturidade do envio real — ADR 20 §3.2).
+    /// (o estado de maturidade do envio real).
     /// </summary>
     public bool EnviarAosCondominos { get; set; }
 }
 
 /// <summary>
-/// O correio a sair, por SMTP (STARTTLS na porta 587, TLS logo na 465 — ADR 20 §3.2). A
+/// O correio a sair, por SMTP (STARTTLS na porta 587, TLS logo na 465). A
 /// <i>implementação</i> fica aqui porque o liga a um servidor; a <i>decisão</i> de o pedir fica
 /// nos serviços de contas correntes, que o podem testar sem rede.
 /// </summary>
@@ -64,7 +64,7 @@ public sealed class CarteiroSmtp : ICarteiro
 
     /// <summary>
     /// Para onde vai o correio quando não é para os condóminos: a caixa de ensaio; <c>null</c>
-    /// quando se envia aos condóminos ou não há caixa de ensaio (ADR 20 §3.2).
+    /// quando se envia aos condóminos ou não há caixa de ensaio.
     /// </summary>
     public string? DestinoDeEnsaio => !_opcoes.EnviarAosCondominos && !string.IsNullOrWhiteSpace(_opcoes.DestinoDeEnsaio)
         ? _opcoes.DestinoDeEnsaio.Trim()

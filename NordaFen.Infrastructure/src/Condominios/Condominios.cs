@@ -210,16 +210,16 @@ public sealed class Condominios : ICondominios
     }
 
     /// <summary>
-    /// Os valores anteriores de cada ano (spec 02 §4.1 V4): substituem numa só passagem, para
-    /// gravar <c>S2.02.P4</c> e <c>S2.02.P5</c> para o mesmo ano sem que o segundo apague o
-    /// primeiro. Cada ano que entre é um exercício a abrir no arranque (spec 02 §3).
+    /// Os valores anteriores de cada ano: substituem numa só passagem, para
+    /// gravar dois valores para o mesmo ano sem que o segundo apague o
+    /// primeiro. Cada ano que entre é um exercício a abrir no arranque.
     /// </summary>
     private static void AplicarValoresAnteriores(Domain.Condominios.Condominio condominio, PedidoDeCondominio pedido) =>
         condominio.DefinirValoresAnteriores((pedido.ValoresAnteriores ?? [])
             .Select(v => (v.Ano, v.Quota, v.FundoDeReserva)).ToList());
 
     /// <summary>
-    /// Os saldos de arranque, a valor na data de arranque (spec 02 §3.1, §4.1 V3). Ficam por
+    /// Os saldos de arranque, a valor na data de arranque. Ficam por
     /// registar os que não vêm no pedido — o seguimento mostra-os como «a registar».
     /// </summary>
     private static void AplicarSaldos(Domain.Condominios.Condominio condominio, PedidoDeCondominio pedido)
@@ -249,7 +249,7 @@ public sealed class Condominios : ICondominios
 
     /// <summary>
     /// O arranque e o regime de quotas so se mexem enquanto o condominio nao tem quotas emitidas
-    /// nem pagamentos (spec 02 §5): depois, a cobranca ja se fez a partir deles.
+    /// nem pagamentos: depois, a cobranca ja se fez a partir deles.
     /// </summary>
     private async Task<bool> ArranqueAlteravelAsync(CancellationToken ct) =>
         !await _db.Encargos.AnyAsync(ct)
@@ -260,7 +260,7 @@ public sealed class Condominios : ICondominios
 
     /// <summary>
     /// A contagem e o controlo das fracções ficam fora da carga do condomínio: este lê-se em todos
-    /// os últimos passos do assistente (Prd §6.3), e uma lista de fracções não tem de seguir com
+    /// os últimos passos do assistente, e uma lista de fracções não tem de seguir com
     /// ele.
     /// </summary>
     private async Task<CondominioDetalhado> DescreverAsync(

@@ -15,8 +15,8 @@ namespace NordaFen.Infrastructure.ContasCorrentes;
 ///
 /// <para>
 /// Grava só o pagamento e as <c>Imputacao</c>ões — nunca o estado do encargo, que é
-/// derivado (Decisão #50). Uma fração de outro condomínio não chega a ser lida (o filtro
-/// global da Fase 1), pelo que aparece como não existente — o que não deixa dizer que o
+/// derivado. Uma fração de outro condomínio não chega a ser lida (o filtro
+/// global), pelo que aparece como não existente — o que não deixa dizer que o
 /// número é de outro.
 /// </para>
 /// </summary>

@@ -8,9 +8,9 @@ namespace NordaFen.Infrastructure.ContasCorrentes;
 ///
 /// <para>
 /// Mora na <c>Infrastructure</c> e não em <c>Web</c> porque chegou primeiro o teste da
-/// <c>API</c> sem <c>Web</c> (Decisão #63 F10.2): nenhum teste pode pôr um
+/// <c>API</c> sem <c>Web</c>: nenhum teste pode pôr um
 /// <c>Projeto de Host</c> nos projetos-âncora, e sem host não há <c>Program.cs</c> onde o cablar
-/// no contentor. É a porta de saída do <c>Hoje</c> fixo da Fase 7.
+/// no contentor. É a porta de saída do <c>Hoje</c> fixo.
 /// </para>
 /// </summary>
 public sealed class RelogioDoSistema : IRelogio

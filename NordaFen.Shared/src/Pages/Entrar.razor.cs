@@ -213,7 +213,7 @@ public class Entrar : ComponentBase
             // The building must be registered with the API before navigating, because the
             // destination is chosen from the role the session holds after that call.
             await Api.EscolherCondominioAsync(condominio.Id);
-            // cada papel tem a sua página de entrada (ADR 0012 §5)
+            // cada papel tem a sua página de entrada
             Navegacao.NavigateTo(Sessao.EAdministrador ? "/fracoes" : "/portal");
         }
         catch (ErroDaApi ex)

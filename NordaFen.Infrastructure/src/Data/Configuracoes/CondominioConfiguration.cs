@@ -30,7 +30,7 @@ public sealed class CondominioConfiguration : IEntityTypeConfiguration<Condomini
         // non-null one.
         builder.HasIndex(c => c.Nif).IsUnique().HasFilter("nif IS NOT NULL");
 
-        // Coleções encapsuladas (ADR-0002 do Domínio): EF preenche os campos directamente.
+        // Coleções encapsuladas: EF preenche os campos directamente.
         builder.Metadata.FindNavigation(nameof(Condominio.Fracoes))!
             .SetPropertyAccessMode(PropertyAccessMode.Field);
         // Deleting a building cascades to its units; the navigation is filled through its backing
