@@ -61,11 +61,11 @@ internal static class Programa
             // is known only after the server starts.
             construtor.WebHost.UseUrls("http://127.0.0.1:0");
         }).GetAwaiter().GetResult();
-        var tokens = new Protecao(dados);
+        var protecao = new Protecao(dados);
 
         var configuracaoDoEmail = new ConfiguracaoDoEmailLocal(
             dados,
-            tokens,
+            protecao,
             api.Services.GetRequiredService<OpcoesDeEmail>());
         // The e-mail settings are applied to the API's options before the server starts.
         configuracaoDoEmail.Aplicar();
@@ -78,7 +78,7 @@ internal static class Programa
         var construtorJanela = PhotinoBlazorAppBuilder.CreateDefault(args);
         construtorJanela.Services.AddLogging();
         construtorJanela.Services.AddSingleton<IFormFactor, FormFactor>();
-        construtorJanela.Services.AddSingleton<IArmazemDeSessao>(new ArmazemEmFicheiro(dados, tokens));
+        construtorJanela.Services.AddSingleton<IArmazemDeSessao>(new ArmazemEmFicheiro(dados, protecao));
         // This forces exactly one trailing slash, so relative request paths resolve under the API
         // root rather than replacing its last segment.
         construtorJanela.Services.AddServicosPartilhados(

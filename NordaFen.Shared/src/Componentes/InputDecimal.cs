@@ -95,9 +95,9 @@ public sealed class InputDecimal<TValue> : InputBase<TValue>
 		var ultimoVirgula = limpo.LastIndexOf(',');
 		var ultimoPonto = limpo.LastIndexOf('.');
 		// Worked example: in "1.234,50" the last comma is at 5 and the last dot at 1. When the
-		// comma is last, separadorDecimal holds '.', which is the character removed below.
+		// comma is last, separadorDosMilhares holds '.', which is the character removed below.
 		var ultimoSeparador = Math.Max(ultimoVirgula, ultimoPonto);
-		var separadorDecimal = ultimoVirgula > ultimoPonto ? '.' : ',';
+		var separadorDosMilhares = ultimoVirgula > ultimoPonto ? '.' : ',';
 
 		// With only one kind of separator, the last one is always read as decimal, so "1.234"
 		// gives 1.234. Repeated separators such as "1.234.567" leave dots in the text, TryParse
@@ -106,7 +106,7 @@ public sealed class InputDecimal<TValue> : InputBase<TValue>
 		{
 			// Os dois na mesma escrita: o da casa decimal é o último, e é o
 			// outro que separa os milhares.
-			limpo = limpo[..ultimoSeparador].Replace(separadorDecimal.ToString(), "")
+			limpo = limpo[..ultimoSeparador].Replace(separadorDosMilhares.ToString(), "")
 				  + limpo[ultimoSeparador..];
 			ultimoSeparador = limpo.LastIndexOfAny([',', '.']);
 		}

@@ -63,10 +63,10 @@ public partial class RestauradorDeSessao : ComponentBase, IDisposable
     {
         try
         {
-            var cópia = Sessao.Exportar();
+            var copia = Sessao.Exportar();
             // No session to export means the stored copy is removed rather than left stale.
-            if (cópia is null) await Armazem.LimparAsync();
-            else await Armazem.GuardarAsync(cópia);
+            if (copia is null) await Armazem.LimparAsync();
+            else await Armazem.GuardarAsync(copia);
         }
         catch
         {

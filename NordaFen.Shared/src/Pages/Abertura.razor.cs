@@ -102,18 +102,18 @@ public partial class Abertura
         // Throwing ErroDaApi here stops the request before the API is called. Executar then shows
         // the message the same way it shows server errors.
         var fracao = _meses.FracaoId ?? throw new ErroDaApi("Escolha a fracção.");
-        var (de, deAno) = Mes(_meses.De, "o primeiro mês");
-        var (ate, ateAno) = Mes(_meses.Ate, "o último mês");
+        var (deAno, deMes) = Mes(_meses.De, "o primeiro mês");
+        var (ateAno, ateMes) = Mes(_meses.Ate, "o último mês");
         await Api.AcrescentarMesesEmDividaAsync(new PedidoDeMesesEmDivida(
-            fracao, de, deAno, ate, ateAno, _meses.Quota, _meses.FundoDeReserva));
+            fracao, deAno, deMes, ateAno, ateMes, _meses.Quota, _meses.FundoDeReserva));
     }, () => _meses = NovosMeses());
 
     private Task AcrescentarMesesPagosAsync() => Executar(async () =>
     {
         var fracao = _pagos.FracaoId ?? throw new ErroDaApi("Escolha a fracção.");
-        var (de, deAno) = Mes(_pagos.De, "o primeiro mês");
-        var (ate, ateAno) = Mes(_pagos.Ate, "o último mês");
-        await Api.AcrescentarMesesPagosAsync(new PedidoDeMesesPagos(fracao, de, deAno, ate, ateAno));
+        var (deAno, deMes) = Mes(_pagos.De, "o primeiro mês");
+        var (ateAno, ateMes) = Mes(_pagos.Ate, "o último mês");
+        await Api.AcrescentarMesesPagosAsync(new PedidoDeMesesPagos(fracao, deAno, deMes, ateAno, ateMes));
     }, () => _pagos = NovosPagos());
 
     private Task RemoverMesesPagosAsync(MesesPagosAntesDoArranque pagos) => Executar(
@@ -161,7 +161,7 @@ public partial class Abertura
         () => Api.RemoverDividaDeAberturaAsync(divida.Id),
         () => _aConfirmarRemocao = null);
 
-    private static (int De, int Ano) Mes(DateOnly? valor, string qual)
+    private static (int Ano, int Mes) Mes(DateOnly? valor, string qual)
     {
         // A missing month throws ErroDaApi, which Executar turns into the on-page error message.
         var mes = valor ?? throw new ErroDaApi($"Indique {qual}.");

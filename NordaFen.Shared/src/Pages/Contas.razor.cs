@@ -176,11 +176,11 @@ public partial class Contas : ComponentBase
 
     private static string NomeDoMes(int mes)
     {
-        var mais = System.Globalization.CultureInfo.GetCultureInfo("pt-PT")
+        var nome = System.Globalization.CultureInfo.GetCultureInfo("pt-PT")
             .DateTimeFormat.GetMonthName(mes);
 
         // The pt-PT month name comes in lowercase, so "janeiro" becomes "Janeiro".
-        return char.ToUpper(mais[0]) + mais[1..];
+        return char.ToUpper(nome[0]) + nome[1..];
     }
 
     /// <summary>

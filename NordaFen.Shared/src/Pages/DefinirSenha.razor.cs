@@ -27,7 +27,7 @@ public class DefinirSenha : ComponentBase
     /// The email returned by the server after success. Once set, the form is replaced by the
     /// success message and a sign-in link that prefills the email.
     /// </summary>
-    private string? _definida;
+    private string? _emailDaConta;
     private bool _ocupado;
     private string? _erro;
 
@@ -45,7 +45,7 @@ public class DefinirSenha : ComponentBase
             return;
         }
 
-        if (_definida is not null)
+        if (_emailDaConta is not null)
         {
             builder.OpenElement(6, "div");
             builder.AddAttribute(7, "class", "alert alert-success");
@@ -53,7 +53,7 @@ public class DefinirSenha : ComponentBase
             builder.AddAttribute(9, "id", "senha-definida");
             builder.AddMarkupContent(10, "\n        Palavra-passe definida. Já pode entrar com o email ");
             builder.OpenElement(11, "strong");
-            builder.AddContent(12, _definida);
+            builder.AddContent(12, _emailDaConta);
             builder.CloseElement();
             builder.AddMarkupContent(13, ".\n    ");
             builder.CloseElement();
@@ -62,7 +62,7 @@ public class DefinirSenha : ComponentBase
             builder.AddAttribute(16, "class", "btn btn-primary");
             // The email is escaped because characters such as + or & would otherwise break the
             // query string.
-            builder.AddAttribute(17, "href", "/entrar?email=" + Uri.EscapeDataString(_definida));
+            builder.AddAttribute(17, "href", "/entrar?email=" + Uri.EscapeDataString(_emailDaConta));
             builder.AddContent(18, "Entrar");
             builder.CloseElement();
             return;
@@ -145,7 +145,7 @@ public class DefinirSenha : ComponentBase
         try
         {
             var definida = await Api.DefinirSenhaAsync(Convite!, _formulario.Senha);
-            _definida = definida.Email;
+            _emailDaConta = definida.Email;
         }
         catch (ErroDaApi exc)
         {

@@ -384,13 +384,13 @@ if (!_orcamento.Aprovado && Sessao.EAdministrador)
 
     private Task AcrescentarAsync() => Executar(async () =>
     {
-        var criado = await Api.AcrescentarRubricaAsync(
+        var actualizado = await Api.AcrescentarRubricaAsync(
             _orcamento!.Ano, new PedidoDeRubrica(_novaRubrica.Descricao, _novaRubrica.ValorAnual));
         // The draft is cleared only after the API succeeds; on ErroDaApi the typed values stay so
         // the user can correct and resubmit.
         _novaRubrica.Descricao = string.Empty;
         _novaRubrica.ValorAnual = 0m;
-        return criado;
+        return actualizado;
     });
 
     private Task RemoverAsync(RubricaDoOrcamentoDto rubrica)
