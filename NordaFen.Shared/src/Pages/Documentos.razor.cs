@@ -30,7 +30,7 @@ public partial class Documentos
     private IBrowserFile? _ficheiro;
 
     /// <summary>O maior ficheiro que se aceita: 20 MB.</summary>
-    private const long TamanhoMaximo = 20 * 1024 * 1024;
+    private const long TamanhoMaximo = LimitesDoArquivo.TamanhoMaximo;
 
     private FormularioDeDocumento _formulario = new();
 

@@ -64,12 +64,12 @@ if (_erro is not null)
         builder.CloseElement();
 }
         builder.OpenComponent<NordaFen.Shared.Componentes.FormularioDeCondominio>(11);
-        builder.AddComponentParameter(12, "Modelo", (object?)_modelo);
+        builder.AddComponentParameter(12, "Modelo", _modelo);
         builder.AddComponentParameter(13, "TextoDoBotao", "Criar condomínio");
         // FormularioDeCondominio calls CriarAsync on submit; Ocupado is passed back in so the form
         // can disable itself while the request is in flight.
         builder.AddComponentParameter(14, "OnSubmeter", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, CriarAsync));
-        builder.AddComponentParameter(15, "Ocupado", (object?)_ocupado);
+        builder.AddComponentParameter(15, "Ocupado", _ocupado);
         builder.CloseComponent();
 }
     }

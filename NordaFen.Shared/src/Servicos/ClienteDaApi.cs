@@ -195,10 +195,9 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "condominos", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<CondominoRegistado>>(ct);
         // An empty or null JSON body becomes an empty list, so pages can iterate without checking
         // for null.
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<CondominoRegistado>>(ct) ?? [];
     }
 
     /// <summary>Regista um condómino.</summary>
@@ -232,8 +231,7 @@ public sealed class ClienteDaApi
         if (resposta.StatusCode == HttpStatusCode.BadRequest)
             throw new ErroDaApi(await ExtrairMensagemAsync(resposta, ct));
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<TitularidadeDaFracao>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<TitularidadeDaFracao>>(ct) ?? [];
     }
 
     /// <summary>Muda os titulares de uma fração.</summary>
@@ -313,8 +311,7 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "seguros", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<SeguroEmitido>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<SeguroEmitido>>(ct) ?? [];
     }
 
     /// <summary>A previsão do rateio de um seguro, antes de o emitir.</summary>
@@ -355,8 +352,7 @@ public sealed class ClienteDaApi
         // The year goes in the query string as an integer, for example recibos?ano=2024.
         var resposta = await EnviarAsync(HttpMethod.Get, $"recibos?ano={ano}", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<ReciboEmitido>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<ReciboEmitido>>(ct) ?? [];
     }
 
     /// <summary>Anular um recibo com o motivo.</summary>
@@ -699,8 +695,7 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "conta-corrente/emissoes", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<EmissaoRegistada>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<EmissaoRegistada>>(ct) ?? [];
     }
 
     /// <summary>
@@ -732,8 +727,7 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "orcamentos", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<OrcamentoResumido>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<OrcamentoResumido>>(ct) ?? [];
     }
 
     /// <summary>
@@ -961,8 +955,7 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "documentos", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<DocumentoArquivado>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<DocumentoArquivado>>(ct) ?? [];
     }
 
     /// <summary>Os tipos de documento do condomínio.</summary>
@@ -971,9 +964,8 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "documentos/tipos", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content
-            .ReadFromJsonAsync<IReadOnlyList<TipoDeDocumentoRegistado>>(ct);
-        return lista ?? [];
+        return await resposta.Content
+            .ReadFromJsonAsync<IReadOnlyList<TipoDeDocumentoRegistado>>(ct) ?? [];
     }
 
     /// <summary>
@@ -1046,9 +1038,8 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "fornecedores", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content
-            .ReadFromJsonAsync<IReadOnlyList<FornecedorRegistado>>(ct);
-        return lista ?? [];
+        return await resposta.Content
+            .ReadFromJsonAsync<IReadOnlyList<FornecedorRegistado>>(ct) ?? [];
     }
 
     /// <summary>
@@ -1106,8 +1097,7 @@ public sealed class ClienteDaApi
     {
         var resposta = await EnviarAsync(HttpMethod.Get, "assembleias", null, ct);
         await GarantirLeituraAsync(resposta);
-        var lista = await resposta.Content.ReadFromJsonAsync<IReadOnlyList<AssembleiaResumida>>(ct);
-        return lista ?? [];
+        return await resposta.Content.ReadFromJsonAsync<IReadOnlyList<AssembleiaResumida>>(ct) ?? [];
     }
 
     /// <summary>Uma assembleia com tudo o que nela foi tratado; <b>null</b> se não existe.</summary>
